@@ -1,0 +1,39 @@
+using Zentabex;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Zentabex
+{
+    public class HeartImageScript : MonoBehaviour
+    {
+        public Sprite fullHeart;
+        public Sprite halfHeart;
+        public Image heartImage;
+
+        public Animator animator;
+
+        /// <summary>
+        /// value counts half-hearts in this image: 2 is full, 1 is half and 0 hides it. Any other
+        /// value leaves the image as it was.
+        /// </summary>
+        public void SetImageActive(int value)
+        {
+            if (value == 2)
+            {
+                heartImage.enabled = true;
+                heartImage.sprite = fullHeart;
+            }
+            else if (value == 1)
+            {
+                heartImage.enabled = true;
+                heartImage.sprite = halfHeart;
+            }
+            else if (value == 0)
+            {
+                heartImage.enabled = false;
+            }
+
+        }
+
+    }
+}

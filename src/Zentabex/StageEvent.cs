@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Zentabex
+{
+    public class StageEvent : FieldThing
+    {
+        public string message;
+    }
+}
