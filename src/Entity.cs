@@ -1,4 +1,5 @@
 using UnityEngine;
+using Zentabex;
 
 [System.Serializable]
 public struct MapNode

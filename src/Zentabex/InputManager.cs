@@ -269,7 +269,7 @@ namespace Zentabex
                         //swipe distance가 일정 이상 넘어가면 플레이어 회전
                         if (swipeDistance > minSwipeDistance * 0.5f)
                         {
-                            pm.prm.player.RotateBody(direction, pm.prm.player.rotationDuration * 0.5f, isMovable: true, isAttack: true);
+                            pm.prm.player.RotateBody(direction, pm.prm.player.rotationDuration * 0.5f, hasDirection: true, excuteCallback: true);
                         }
                         if (Input.GetMouseButtonUp(0))
                         {

@@ -64,6 +64,15 @@ namespace Zentabex
         [JsonIgnore]
         public bool isLocked;
 
+        [JsonIgnore]
+        public string itemSimpleDesc;
+
+        [JsonIgnore]
+        public ItemStats stats;
+
+        [JsonIgnore]
+        public System.Collections.Generic.List<MaterialSet> material;
+
 
         public ItemModel() { }
 

@@ -52,7 +52,7 @@ namespace Zentabex
             // does nothing.
             _button.onClick.AddListener(delegate ()
             {
-                if (slotType == SlotType.EqipmentSlot)
+                if (slotType == SlotType.EquipmentSlot)
                 {
                     pm.prm.SelectSlotUI(slotType, slotIndex, false);
                 }
