@@ -120,6 +120,8 @@ public static class Host
             if (text.enabled && !string.IsNullOrEmpty(text.text)) sb.Append("\n" + text.name + ": " + text.text.Replace("\n", " / "));
         foreach (Image image in UnityEngine.Object.FindObjectsOfType<Image>())
             if (image.enabled && image.sprite != null) sb.Append("\n" + image.name + ": [" + image.sprite.name + "]");
+        string[] disabled = UnityEngine.Object.FindObjectsOfType<Button>().Where(b => !b.interactable).Select(b => b.name.Replace("(Clone)", "")).ToArray();
+        if (disabled.Length > 0) sb.Append("\nlocked buttons: " + string.Join(", ", disabled));
         foreach (string tag in new[] { "Player", "Enemy" })
             foreach (GameObject go in GameObject.FindGameObjectsWithTag(tag))
             {

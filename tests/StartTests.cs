@@ -1,4 +1,7 @@
+using System.Linq;
+using UnityEngine;
 using Xunit;
+using Zentabex;
 
 public class StartTests
 {
@@ -9,6 +12,55 @@ public class StartTests
         string screen = Game.Screen();
         Assert.Contains("TapToPlayText: Tap to play", screen);
         Assert.Contains("Logo: [logo_english]", screen);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void ChosenLanguageChangesTextsAndLogoAndIsKeptAfterRestart()
+    {
+        Game.ToTitle();
+        Game.Type("click SettingButton", "click JapaneseButton");
+        Assert.Contains("TapToPlayText: タップしてスタート", Game.Screen());
+        Game.Type("click SettingButton", "click KoreanButton");
+        Assert.Contains("TapToPlayText: 탭하여 시작", Game.Screen());
+        Assert.Contains("Logo: [logo_korean]", Game.Screen());
+
+        Game.ToTitle(Game.DataPath);
+        Assert.Contains("SettingText: 설정", Game.Screen());
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void StagePanelLocksDifficultiesUntilClearedAndKeepsTheChosenStartStage()
+    {
+        Game.ToTitle();
+        Game.Type("click StageSelectButton");
+        Assert.Contains("locked buttons: NightmareButton, HellButton, StageButton, StageButton, StageButton", Game.Screen());
+
+        RepositoryManager.Instance.SetStageHistory(1, 2);
+        RepositoryManager.Instance.SetStageHistory(3, 2);
+        Game.ToTitle(Game.DataPath);
+        Game.Type("click StageSelectButton", "click NightmareButton");
+        Assert.Equal(GameDifficulty.nightmare, GameManager.Instance.GetGameDifficulty());
+        Assert.Contains("locked buttons: HellButton, StageButton", Game.Screen());
+        Game.Type("click StageButton 2");
+        Assert.Equal(3, Object.FindObjectOfType<MainManager>().startStageNumber);
+
+        Game.ToTitle(Game.DataPath);
+        Assert.Equal(3, Object.FindObjectOfType<MainManager>().startStageNumber);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void DatabasePatchesAreCopiedAndRunOnce()
+    {
+        Game.ToTitle();
+        Assert.Contains(Game.Log, line => line.StartsWith("update player set intValue = intValue + 100"));
+        Assert.Equal(100, ScoreManager.Instance.GetCoinBalance());
+
+        Game.ToTitle(Game.DataPath);
+        Assert.DoesNotContain(Game.Log, line => line.StartsWith("update player"));
+        Assert.Equal(100, ScoreManager.Instance.GetCoinBalance());
         Game.NoErrors();
     }
 }

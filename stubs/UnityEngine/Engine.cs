@@ -384,29 +384,31 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool engineOwn = t.Assembly == typeof(Engine).Assembly;
-                    if (!engineOwn && !(Placeholders.Serialized(f) && Placeholders.Serializable(f.FieldType))) continue;
+                    // Only what the engine serializes is copied; the rest is the clone's own (runtime
+                    // listeners, caches), as the engine leaves them.
+                    if (!engineOwn && !Placeholders.Serialized(f) || !Placeholders.Serializable(f.FieldType)) continue;
                     if (f.Name == "children" || f.Name == "parentTransform" || f.Name == "awoken" || f.Name == "started") continue;
-                    f.SetValue(to, CopyValue(f.GetValue(from), map, engineOwn));
+                    f.SetValue(to, CopyValue(f.GetValue(from), map));
                 }
         }
 
-        static object CopyValue(object v, Dictionary<Object, Object> map, bool shallow)
+        static object CopyValue(object v, Dictionary<Object, Object> map)
         {
             if (v == null) return null;
             if (v is Object o) return map.TryGetValue(o, out Object m) ? m : o;
             Type t = v.GetType();
-            if (t.IsPrimitive || t.IsEnum || v is string || shallow && !(v is IList)) return v;
+            if (t.IsPrimitive || t.IsEnum || v is string) return v;
             if (v is Array a)
             {
                 if (a.Rank > 1) return null;
                 Array n = Array.CreateInstance(t.GetElementType(), a.Length);
-                for (int i = 0; i < a.Length; i++) n.SetValue(CopyValue(a.GetValue(i), map, shallow), i);
+                for (int i = 0; i < a.Length; i++) n.SetValue(CopyValue(a.GetValue(i), map), i);
                 return n;
             }
             if (v is IList list && t.IsGenericType)
             {
                 var n = (IList)Activator.CreateInstance(t);
-                foreach (object e in list) n.Add(CopyValue(e, map, shallow));
+                foreach (object e in list) n.Add(CopyValue(e, map));
                 return n;
             }
             if (t.IsSerializable && !(v is Delegate) && !t.IsGenericType)
@@ -414,7 +416,7 @@ namespace UnityEngine
                 object n = t.IsValueType ? v : t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
                     ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                    if (!f.IsNotSerialized && Placeholders.Serializable(f.FieldType)) f.SetValue(n, CopyValue(f.GetValue(v), map, false));
+                    if (!f.IsNotSerialized && Placeholders.Serializable(f.FieldType)) f.SetValue(n, CopyValue(f.GetValue(v), map));
                 return n;
             }
             return v;
