@@ -37,6 +37,15 @@ public static partial class Prefabs
         HudPrefabs();
     }
 
+    /// <summary>A particle effect that removes itself when played out.</summary>
+    static ParticleSystem Effect(string name)
+    {
+        GameObject go = Build.Prefab(name);
+        ParticleSystem particle = go.AddComponent<ParticleSystem>();
+        go.AddComponent<ParticleSystemAutoDestroy>().particle = particle;
+        return particle;
+    }
+
     /// <summary>A body with a renderer under the root, as the models have.</summary>
     static Transform Body(GameObject root)
     {
@@ -67,6 +76,10 @@ public static partial class Prefabs
         CapacityHUD capacity = Build.Add<CapacityHUD>("CapacityHUD", go.transform);
         capacity.capacityText = Build.Text("CapacityText", capacity.transform);
         player.capacityHUD = capacity;
+        player.daggerEffect = Effect("dagger_effect").gameObject;
+        player.broadSwordEffect = Effect("broadsword_effect").gameObject;
+        player.longSwordEffect = Effect("longsword_effect").gameObject;
+        player.spearEffect = Effect("spear_effect").gameObject;
         return go;
     }
 
@@ -79,6 +92,8 @@ public static partial class Prefabs
         enemy.body = Body(go);
         enemy.animator = Build.Animator(go, ("attack", 0.3f, "Attack"), ("bow", 0.3f, "Attack"));
         enemy.bowProjectile = arrow;
+        enemy.deathEffect = Effect(enemyId + "_death");
+        enemy.shieldBreakEffect = Effect(enemyId + "_shield_break");
         return go;
     }
 
@@ -102,6 +117,8 @@ public static partial class Prefabs
         GameObject go = Build.Prefab("bomb");
         go.tag = "Bomb";
         Bomb bomb = go.AddComponent<Bomb>();
+        bomb.bombEffectWithGroundBurnt = Effect("bomb_blast").gameObject;
+        bomb.bombEffectWithoutGroundBurnt = bomb.bombEffectWithGroundBurnt;
         Build.Animator(go).loopLength = 10f;
         go.GetComponent<Animator>().events.Add(new UnityEngine.AnimationEvent { time = 2f, functionName = "Attack" });
         return bomb;
@@ -129,6 +146,7 @@ public static partial class Prefabs
         chest.GetComponent<Chest>().animator = chest.AddComponent<Animator>();
         GameObject box = Thing<Box>("box_type1");
         box.tag = "Box";
+        box.GetComponent<Box>().deathEffect = Effect("box_break");
         box.AddComponent<BoxCollider>();
         Thing<Zentabex.Tree>("tree_1").GetComponent<Zentabex.Tree>().durability = 4;
         Thing<Rock>("rock_1").GetComponent<Rock>().durability = 6;

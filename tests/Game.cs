@@ -26,11 +26,28 @@ public static class Game
 
     public static string Screen() => Host.Screen();
 
+    public static PlayManager Pm => UnityEngine.Object.FindObjectOfType<PlayManager>();
+    public static Zentabex.Player Player => Pm.prm.player;
+
+    /// <summary>From a new title, taps to play: the tutorial, or with it done the chosen stage.</summary>
+    public static PlayManager ToPlay(bool tutorialDone, int startStage = 1, System.Action beforeTap = null)
+    {
+        ToTitle();
+        if (tutorialDone) Zentabex.GameManager.Instance.SetTutorialStatus(1);
+        beforeTap?.Invoke();
+        UnityEngine.Object.FindObjectOfType<Zentabex.MainManager>().startStageNumber = startStage;
+        Type("click TapToPlayButton", "wait 1");
+        Assert.Equal("Play", Engine.SceneName);
+        return Pm;
+    }
+
+    public static MapNode Tile => Player.mapNode;
+
     /// <summary>Runs typed commands as a user would and fails on any that the host refuses.</summary>
     public static void Type(params string[] commands)
     {
         foreach (string command in commands) Assert.Equal("", Host.Execute(command));
     }
 
-    public static void NoErrors() => Assert.Empty(Engine.Errors.Select(e => e.ToString()));
+    public static void NoErrors() => Assert.True(Engine.Errors.Count == 0, string.Join("\n", Engine.Errors.Select(e => e.ToString())));
 }

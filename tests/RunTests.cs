@@ -1,0 +1,84 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Zentabex;
+
+public class RunTests
+{
+    [Fact]
+    public void TapToPlayBuildsTheTutorialWithItsHudAndPlayer()
+    {
+        Game.ToPlay(false);
+        string screen = Game.Screen();
+        Assert.Contains("StageName: Tutorial", screen);
+        Assert.Contains("Coins: 100", screen);
+        Assert.Contains("Score: 0", screen);
+        Assert.Contains("Quest: ", screen);
+        Assert.Contains("player hero (5,24)", screen);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void KeysMoveTheFreeWayAndWallsOrEnemiesStopIt()
+    {
+        Game.ToPlay(false);
+        Game.Type("up");
+        Assert.Equal(new MapNode(5, 23), Game.Tile);
+        Game.Type("left", "left", "left", "left", "left");
+        Assert.Equal(new MapNode(1, 23), Game.Tile);
+        Game.Type("down");
+        Assert.Equal(new MapNode(1, 24), Game.Tile);
+        Game.Pm.em.SpawnEnemy(new MapNode(2, 24), new SYNONEX.ObjectProperty { objectId = "slime" }, GameDifficulty.normal);
+        Game.Type("right");
+        Assert.Equal(new MapNode(1, 24), Game.Tile);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void SwipesAndTheDpadButtonsMoveThePlayerToo()
+    {
+        Game.ToPlay(false);
+        Input.SetMouseButton(0, true, new Vector3(100, 100, 0));
+        Host.Run(0.05f);
+        Input.SetMouseButton(0, false, new Vector3(100, 200, 0));
+        Host.Run(0.5f);
+        Assert.Equal(new MapNode(5, 23), Game.Tile);
+
+        Game.ToPlay(false, 1, () => PlayerPrefs.SetString("control", "dpad"));
+        Game.Type("click ArrowRightButton");
+        Assert.Equal(new MapNode(6, 24), Game.Tile);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void WalkingUpRendersTheSectorsAheadAndWakesTheirEnemies()
+    {
+        PlayManager pm = Game.ToPlay(true);
+        Assert.False(pm.mm.enemySectorList[0].gameObject.activeSelf);
+        Enemy boss = pm.em.spawnedEnemyList.Single(e => e.isBoss);
+        for (int i = 0; i < 40 && Game.Tile.y > 29; i++)
+        {
+            MapNode before = Game.Tile;
+            Game.Type("up");
+            if (Game.Tile.Equals(before)) Game.Type(Game.Tile.x > 4 ? "left" : "right");
+        }
+        Assert.True(pm.mm.enemySectorList[0].gameObject.activeSelf);
+        Assert.True(boss.isActiveAndEnabled);
+        Assert.NotEmpty(pm.mm.terrainSpawnedDictionary[0]);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void TheSameSeedBuildsTheSameMapAndAnotherSeedAnother()
+    {
+        Game.ToTitle();
+        StageModel stage = RepositoryManager.Instance.GetStageData(1);
+        Map a = RepositoryManager.Instance.GetStageDataSet(stage, "1", false);
+        Map b = RepositoryManager.Instance.GetStageDataSet(stage, "1", false);
+        Map c = RepositoryManager.Instance.GetStageDataSet(stage, "2", false);
+        Assert.Equal(a.terrain.Cast<int>(), b.terrain.Cast<int>());
+        Assert.Equal(a.objects.Cast<int>(), b.objects.Cast<int>());
+        Assert.NotEqual(a.terrain.Cast<int>().Concat(a.objects.Cast<int>()), c.terrain.Cast<int>().Concat(c.objects.Cast<int>()));
+        Assert.Equal(50, a.height);
+    }
+}
