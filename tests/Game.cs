@@ -43,6 +43,28 @@ public static class Game
 
     public static MapNode Tile => Player.mapNode;
 
+    public static Zentabex.Enemy SpawnEnemy(string enemyId, int x, int y, Zentabex.Direction direction = Zentabex.Direction.Down)
+    {
+        Pm.em.SpawnEnemy(new MapNode(x, y), new SYNONEX.ObjectProperty { objectId = enemyId, direction = direction }, Zentabex.GameDifficulty.normal);
+        return Pm.em.spawnedEnemyList[^1];
+    }
+
+    /// <summary>Keeps an enemy from thinking, once its Start has scheduled the first thought.</summary>
+    public static Zentabex.Enemy Hold(Zentabex.Enemy enemy)
+    {
+        Host.Run(Host.FrameLength);
+        enemy.CancelInvoke("StartThink");
+        enemy.StopThink();
+        return enemy;
+    }
+
+    public static void Give(string itemId, int quantity = 1)
+    {
+        Zentabex.ItemModel item = Zentabex.RepositoryManager.Instance.itemDictionary[itemId];
+        item.stats = Zentabex.RepositoryManager.Instance.GetItemStats(itemId);
+        Pm.prm.GiveItemToPlayer(item, item.stats != null ? item.stats.durability : 0, quantity);
+    }
+
     /// <summary>Runs typed commands as a user would and fails on any that the host refuses.</summary>
     public static void Type(params string[] commands)
     {

@@ -252,7 +252,7 @@ INSERT INTO theme_block VALUES ('cave', '9', 'cave_water');
 INSERT INTO theme_block VALUES ('cave', '10', 'cave_watertop');
 INSERT INTO theme_block VALUES ('cave', '17', 'cave_outter');
 CREATE TABLE enemy (ord INTEGER, enemyId TEXT PRIMARY KEY, enemyName TEXT, attack INTEGER, defense INTEGER, hp INTEGER, exp INTEGER, sight INTEGER, rewardRatio INTEGER, attackType TEXT, movementType TEXT, rotationType TEXT, weaponType TEXT, isFloating INTEGER, isKnockBackable INTEGER, isKnockBackAttack INTEGER, hasDirection INTEGER, hasShield INTEGER);
-INSERT INTO enemy VALUES (1, 'slime', 'Slime', 1, 0, 2, 1, 4, 60, 'melee', 'trace', 'turnandmove', 'fist', 0, 1, 0, 1, 0);
+INSERT INTO enemy VALUES (1, 'slime', 'Slime', 1, 0, 4, 1, 4, 60, 'melee', 'trace', 'turnandmove', 'fist', 0, 1, 0, 1, 0);
 INSERT INTO enemy VALUES (2, 'bat', 'Bat', 1, 0, 2, 1, 5, 50, 'melee', 'random', 'turnandmove', 'fist', 1, 1, 0, 1, 0);
 INSERT INTO enemy VALUES (3, 'goblin', 'Goblin', 2, 0, 4, 2, 5, 60, 'melee', 'trace', 'turnthenmove', 'spear', 0, 1, 0, 1, 1);
 INSERT INTO enemy VALUES (4, 'skeleton_archer', 'Skeleton archer', 1, 0, 4, 2, 6, 60, 'range', 'escape', 'turnthenmove', 'bow', 0, 1, 0, 1, 0);

@@ -1,0 +1,167 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Zentabex;
+
+public class FightTests
+{
+    [Fact]
+    public void SwingsTakeTheEnemysHeartsThenKillItForScoreAndLoot()
+    {
+        PlayManager pm = Game.ToPlay(false, 1, () => RepositoryManager.Instance.enemyDictionary["slime"].rewardRatio = 100);
+        Enemy slime = Game.SpawnEnemy("slime", 4, 24);
+        Game.Type("left");
+        Assert.True(slime.health < slime.startingHealth);
+        Assert.True(slime.healthHUD.hearts.Count(h => h.heartImage.enabled) < 2);
+        for (int i = 0; i < 4 && !slime.dead; i++) Game.Type("left");
+        Assert.True(slime.dead);
+        Game.Type("wait 0.5");
+        Assert.Equal(1, ScoreManager.Instance.scoreData.killScore);
+        Assert.Contains(pm.om.GetObjectsFromDic(new MapNode(4, 24)), o => o != null && o.GetComponent<FieldItem>() != null);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void TwoKillsWithinThreeSecondsAddAComboScore()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        pm.em.EnemyKilled("Player");
+        Game.Type("wait 1");
+        pm.em.EnemyKilled("Bomb");
+        Game.Type("wait 4");
+        Assert.Equal(4, ScoreManager.Instance.scoreData.comboScore);
+        pm.em.EnemyKilled("Player");
+        Game.Type("wait 4");
+        Assert.Equal(4, ScoreManager.Instance.scoreData.comboScore);
+    }
+
+    [Fact]
+    public void AnAwakeEnemyWalksToThePlayerAndItsHitsTakeHearts()
+    {
+        Game.ToPlay(false);
+        Enemy slime = Game.SpawnEnemy("slime", 2, 24);
+        int health = Game.Player.health;
+        Game.Type("wait 6");
+        Assert.Equal(new MapNode(4, 24), slime.mapNode);
+        Assert.True(Game.Player.health <= health - 2, "the hit flash ends the player's invincibility");
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void ABowShotFromTwoTilesAwayHits()
+    {
+        Game.ToPlay(false);
+        Game.Give("bow_wooden");
+        Enemy slime = Game.Hold(Game.SpawnEnemy("slime", 5, 21));
+        Game.Type("up", "space", "wait 1");
+        Assert.True(slime.health < slime.startingHealth);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void ABombBlastRemovesABoxAndHurtsAnEnemyButStopsAtBlockingTerrain()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        Game.Give("bomb", 2);
+        pm.om.SpawnObject(new MapNode(5, 22), MapObjectType.nonstandable, new SYNONEX.ObjectProperty { objectId = "box_type1" }, -1, 1, false);
+        Enemy slime = Game.SpawnEnemy("slime", 3, 24);
+        Enemy behindWall = Game.SpawnEnemy("slime", 7, 24);
+        pm.mm.map.terrain[6, 24] = (int)TerrainType.outter;
+        Game.Hold(slime);
+        Game.Hold(behindWall);
+        Game.Type("w", "down", "wait 2");
+        Assert.Null(pm.om.GetObjectsFromDic(new MapNode(5, 22)).FirstOrDefault(o => o != null && o.GetComponent<Box>() != null));
+        Assert.True(slime.health < slime.startingHealth);
+        Assert.Equal(behindWall.startingHealth, behindWall.health);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void ASpikeTrapHurtsThePlayerStandingOnIt()
+    {
+        Game.ToPlay(false);
+        for (int i = 0; i < 20 && Game.Tile.y > 13; i++) Game.Type("up");
+        Assert.Equal(new MapNode(5, 13), Game.Tile);
+        int health = Game.Player.health;
+        Game.Type("wait 2");
+        Assert.True(Game.Player.health < health);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void AWeaponsRangeTurnsWithTheFacing()
+    {
+        Game.ToPlay(false);
+        Game.Give("spear_iron");
+        Enemy right = Game.Hold(Game.SpawnEnemy("slime", 7, 24));
+        Enemy left = Game.Hold(Game.SpawnEnemy("slime", 3, 24));
+        Game.Type("right");
+        Assert.True(right.health < right.startingHealth);
+        Assert.Equal(left.startingHealth, left.health);
+        Game.Type("left");
+        Assert.True(left.health < left.startingHealth);
+    }
+
+    [Fact]
+    public void PathsGoAroundWallsAndFailWhenTheGoalIsShutIn()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        Map map = pm.mm.map;
+        foreach (MapNode wall in new[] { new MapNode(2, 20), new MapNode(3, 20), new MapNode(4, 20) })
+        {
+            map.SetObjectData(wall, MapObjectType.wall);
+            map.UpdateGridValues(wall);
+        }
+        MapNode[] path = null;
+        bool found = false;
+        Pathfinding.PathRequestManager.RequestPath(new MapNode(3, 21), new MapNode(3, 19), (p, ok) => { path = p; found = ok; }, false);
+        Assert.True(found);
+        Assert.Equal(6, path.Length);
+        Assert.Equal(new MapNode(3, 19), path[^1]);
+        Assert.DoesNotContain(path, n => map.objects[n.x, n.y] == (int)MapObjectType.wall);
+
+        foreach (MapNode wall in new[] { new MapNode(2, 19), new MapNode(4, 19), new MapNode(3, 18) })
+        {
+            map.SetObjectData(wall, MapObjectType.wall);
+            map.UpdateGridValues(wall);
+        }
+        Pathfinding.PathRequestManager.RequestPath(new MapNode(3, 21), new MapNode(3, 19), (p, ok) => found = ok, false);
+        Assert.False(found);
+    }
+
+    [Fact]
+    public void EnoughDefenseBlocksEveryHitAndNoneBlocksNothing()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        int health = Game.Player.health;
+        pm.em.AttackOnGrids(new List<MapNode> { Game.Tile }, true, 1, Direction.Up, false, "slime");
+        Assert.Equal(health - 1, Game.Player.health);
+
+        Game.Give("armor_leather");
+        pm.prm.armorSlot.itemData.stats.defense = 80;
+        Game.Type("wait 1.5");
+        for (int i = 0; i < 10; i++)
+        {
+            pm.em.AttackOnGrids(new List<MapNode> { Game.Tile }, true, 1, Direction.Up, false, "slime");
+            Game.Type("wait 1.5");
+        }
+        Assert.Equal(health - 1, Game.Player.health);
+    }
+
+    [Fact]
+    public void ThePlayersHitsAreSometimesCriticalForHalfAgain()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        Enemy golem = Game.Hold(Game.SpawnEnemy("golem", 5, 20));
+        var damages = new List<int>();
+        for (int i = 0; i < 200; i++)
+        {
+            golem.health = 1000;
+            pm.em.AttackOnGrids(new List<MapNode> { golem.mapNode }, false, 4, Direction.Up, false, "Player");
+            damages.Add(1000 - golem.health);
+        }
+        Assert.All(damages, d => Assert.True(d == 4 || d == 6 || d == 0));
+        Assert.InRange(damages.Count(d => d == 6), 5, 40);
+    }
+}
