@@ -86,6 +86,7 @@ public static partial class Scenes
         pum.subCounterText = Build.Text("SubCounter", canvas);
         pum.adAndCoinWrapper = Build.Obj("AdAndCoin", canvas);
         pum.adAndCoinButton = Build.Button("AdAndCoinButton", pum.adAndCoinWrapper.transform);
+        pum.adAndCoinWrapper.SetActive(false);
 
         PausePanel pausePanel = Build.Add<PausePanel>("PausePanel", canvas);
         pum.pausePanel = pausePanel.transform;
