@@ -309,7 +309,7 @@ INSERT INTO stage_enemy VALUES (4, 'goblin', 5);
 INSERT INTO stage_enemy VALUES (4, 'skeleton_archer', 5);
 CREATE TABLE thing (thingId TEXT PRIMARY KEY, thingType TEXT, rewardRatio INTEGER);
 INSERT INTO thing VALUES ('chest_1', 'chest', 100);
-INSERT INTO thing VALUES ('box_type1', 'chest', 60);
+INSERT INTO thing VALUES ('box_type1', 'enemy', 60);
 INSERT INTO thing VALUES ('tree_1', 'tree', 100);
 INSERT INTO thing VALUES ('rock_1', 'rock', 100);
 INSERT INTO thing VALUES ('sign_1', 'sign', 0);

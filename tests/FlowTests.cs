@@ -1,0 +1,212 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Zentabex;
+
+public class FlowTests
+{
+    static void Quest(PlayManager pm, string questId)
+    {
+        QuestManager.Instance.questId = questId;
+        QuestManager.Instance.questValue = 0;
+        int goal = QuestManager.Instance.questGoal[questId];
+        pm.pum.InitQuestPanel(string.Format(LanguageManager.Instance.GetTranslate("quest_" + questId), goal), 0, goal);
+    }
+
+    static void Box(PlayManager pm, int x, int y)
+        => pm.om.SpawnObject(new MapNode(x, y), MapObjectType.nonstandable, new SYNONEX.ObjectProperty { objectId = "box_type1" }, -1, 1, false);
+
+    /// <summary>Brings the player down with a slime's hits.</summary>
+    static void Die(PlayManager pm)
+    {
+        Game.Player.health = 1;
+        pm.em.AttackOnGrids(new List<MapNode> { Game.Tile }, true, 1, Direction.Up, false, "slime");
+    }
+
+    [Fact]
+    public void BreakingBoxesForTheBoxQuestFillsThePanelAndCompletesItFor500()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        Quest(pm, "box");
+        Assert.Contains("Quest: Break 2 boxes", Game.Screen());
+        Box(pm, 4, 24);
+        Box(pm, 6, 24);
+        Game.Type("left", "wait 0.5");
+        Assert.Contains("QuestValue: 1/2", Game.Screen());
+        Game.Type("right", "wait 0.5");
+        Assert.Contains("QuestValue: 2/2", Game.Screen());
+        Assert.Contains("Quest: Quest complete!", Game.Screen());
+        Assert.Equal(500, ScoreManager.Instance.scoreData.questScore);
+        Assert.Contains("Score: 500", Game.Screen());
+        Game.Type("wait 3");
+        Assert.NotEqual("box", QuestManager.Instance.questId);
+        Assert.Contains("QuestValue: 0/", Game.Screen());
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void DeathCountsDownAndACoinReviveTakesTheCostAndBringsThePlayerBack()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        Die(pm);
+        Game.Type("wait 2.5");
+        Assert.True(pm.prm.isPlayerDead);
+        Assert.Contains("Counter: 8", Game.Screen());
+        Assert.Contains("ReviveCost: 50", Game.Screen());
+        Game.Type("click ContinueWithCoinButton", "wait 4");
+        Assert.Equal(50, ScoreManager.Instance.GetCoinBalance());
+        Assert.False(pm.prm.isPlayerDead);
+        Assert.Equal(Game.Player.buffedHp, Game.Player.health);
+        Assert.True(pm.isGamePlaying);
+        Game.Type("up");
+        Assert.Equal(new MapNode(5, 23), Game.Tile);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void ASecondDeathShowsTheResultAndAHigherScoreBecomesTheBest()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        Game.Type("up");
+        Die(pm);
+        Game.Type("wait 1", "click ContinueWithAdButton", "wait 5");
+        Assert.False(pm.prm.isPlayerDead);
+        Die(pm);
+        Game.Type("wait 1");
+        Assert.False(pm.isGamePlaying);
+        Assert.Contains("TotalScore: 10 <color=red>(Best)</color>", Game.Screen());
+        Assert.Contains("CoinScore: 10", Game.Screen());
+        Assert.Equal(10, ScoreManager.Instance.GetBestScore());
+        Game.Type("click MainButton", "wait 1");
+        Assert.Equal("Main", Engine.SceneName);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void TheCountdownRunningOutEndsTheRun()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        Die(pm);
+        Game.Type("wait 12");
+        Assert.False(pm.isGamePlaying);
+        Assert.Contains("Result: The Dungeon", Game.Screen());
+        Assert.Null(SaveManager.Instance.Load());
+    }
+
+    [Fact]
+    public void SteppingOnTheExitLoadsTheNextStageWithTheSameGear()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        Game.Hold(pm.em.spawnedEnemyList.Single());
+        Game.Give("sword_iron");
+        Game.Type("left");
+        for (int i = 0; i < 30 && Game.Tile.y > 0; i++) Game.Type("up");
+        Game.Type("wait 1");
+        Assert.Equal(1, GameManager.Instance.currentStageNumber);
+        Assert.Equal(1, GameManager.Instance.GetTutorialStatus());
+        Assert.Equal(1, RepositoryManager.Instance.GetStageHistory(99));
+        PlayManager next = Game.Pm;
+        Assert.NotSame(pm, next);
+        Assert.Equal("sword_iron", next.prm.weaponSlot.itemId);
+        Assert.Equal("axe_stone", next.prm.toolSlot.itemId);
+        Assert.Contains("StageName: Stage 1", Game.Screen());
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void PauseStopsTheEnemiesAndResumeRestartsThem()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        Enemy slime = Game.SpawnEnemy("slime", 5, 20);
+        Game.Type("click PauseButton", "wait 3");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal(new MapNode(5, 20), slime.mapNode);
+        Game.Type("click ResumeButton", "wait 3");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(pm.isGamePlaying);
+        Assert.NotEqual(new MapNode(5, 20), slime.mapNode);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void GivingUpSavesAndPlayingAgainContinuesOnTheSameTileWithTheSameSlots()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        Game.Type("up", "left", "down");
+        MapNode tile = Game.Tile;
+        Game.Type("click PauseButton", "click GiveUpButton", "wait 1");
+        Assert.Equal("Main", Engine.SceneName);
+        Game.Type("click TapToPlayButton", "wait 1");
+        PlayManager again = Game.Pm;
+        Assert.Equal(tile, Game.Tile);
+        Assert.Equal("dagger_wooden", again.prm.weaponSlot.itemId);
+        Assert.Equal("axe_stone", again.prm.toolSlot.itemId);
+        Assert.Contains("EquipmentSlotItem_0: [item_dagger_wooden]", Game.Screen());
+        Assert.Equal(10, ScoreManager.Instance.GetScore());
+        Assert.DoesNotContain(again.om.GetObjectsFromDic(new MapNode(5, 23)) ?? new List<GameObject>(), o => o != null);
+        Assert.Single(again.em.spawnedEnemyList);
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void TheReviveCostGrowsWithTheStageAndTheGameDifficulty()
+    {
+        Assert.Equal(50, Game.ToPlay(false).GetReviveCost());
+        PlayManager pm = Game.ToPlay(true, 3, () => GameManager.Instance.SetGameDifficulty(GameDifficulty.nightmare));
+        Assert.Equal(200, pm.GetReviveCost());
+    }
+
+    [Fact]
+    public void OnlyAHigherScoreReplacesTheBest()
+    {
+        PlayManager pm = Game.ToPlay(false, 1, () => ScoreManager.Instance.SetBestScore(100));
+        Game.Type("up");
+        pm.pum.GameOver();
+        Assert.Equal(100, ScoreManager.Instance.GetBestScore());
+        Assert.Contains("TotalScore: 10", Game.Screen());
+        Assert.DoesNotContain("(Best)", Game.Screen());
+    }
+
+    [Fact]
+    public void OnlyTheActiveQuestAdvances()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        Quest(pm, "coin");
+        QuestManager.Instance.AddQuestValue("box");
+        Assert.Equal(0, QuestManager.Instance.questValue);
+        QuestManager.Instance.AddQuestValue("coin");
+        Assert.Equal(1, QuestManager.Instance.questValue);
+        Assert.Equal(0, ScoreManager.Instance.scoreData.questScore);
+    }
+
+    [Fact]
+    public void StageHistoryKeepsTheHighestDifficultyAndTheLastStageClearsTheGame()
+    {
+        PlayManager pm = Game.ToPlay(true, 4, () => RepositoryManager.Instance.SetStageHistory(4, 3));
+        pm.SaveGame();
+        pm.ProcessStageEvent("clear");
+        Game.Type("wait 1");
+        Assert.Equal(3, RepositoryManager.Instance.GetStageHistory(4));
+        Assert.Equal("Play", Engine.SceneName);
+        Assert.Contains("Result: The Dungeon / Act 1, Stage 4 / <color=red>Cleared the game!</color>", Game.Screen());
+        Assert.Null(SaveManager.Instance.Load());
+    }
+
+    [Fact]
+    public void ASavedRunComesBackAsItWas()
+    {
+        PlayManager pm = Game.ToPlay(true);
+        Game.Give("wood", 3);
+        pm.SaveGame();
+        SaveData saved = SaveManager.Instance.Load();
+        Assert.Equal(GameManager.Instance.seed, saved.seed);
+        Assert.Equal(1, saved.stageNumber);
+        Assert.Equal(Game.Tile, saved.playerMapNode);
+        Assert.Equal(3, saved.materialSlots[0].quantity);
+        Assert.Equal("dagger_wooden", saved.equipmentSlots[0].itemData.itemId);
+        Assert.Equal(pm.em.spawnedEnemyList.Count, saved.enemyData.Count);
+        Assert.Equal(pm.mm.map.objects.Cast<int>(), saved.objects.Cast<int>());
+        Assert.Contains(saved.objectData, o => o.objectId == "tree_1" && o.integerValue1 == 4);
+    }
+}
