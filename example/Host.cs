@@ -55,7 +55,12 @@ public static class Host
         command.ExecuteNonQuery();
     }
 
-    public static void Start(string scene) => Engine.LoadScene(scene);
+    /// <summary>Loads the scene and runs its first frame, as the player shows it.</summary>
+    public static void Start(string scene)
+    {
+        Engine.LoadScene(scene);
+        Run(FrameLength);
+    }
 
     public static void Run(float seconds)
     {

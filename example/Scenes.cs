@@ -117,6 +117,11 @@ public static partial class Scenes
         saveTest.addNumberButton = Build.Button("AddNumberButton", saveTest.transform);
         saveTest.removeNumberButton = Build.Button("RemoveNumberButton", saveTest.transform);
         saveTest.loadSaveDataButton = Build.Button("LoadSaveDataButton", saveTest.transform);
+        // The panel's own file, beside the run save the last button reads.
+        saveTest.fileName = "numbers.json";
+        NumberListView view = saveTest.gameObject.AddComponent<NumberListView>();
+        view.source = saveTest;
+        view.text = Build.Text("Numbers", saveTest.transform);
     }
 
     /// <summary>The developer tool reads the content and player databases in place, as an
@@ -131,5 +136,17 @@ public static partial class Scenes
         Build.Add<PatchManager>("PatchManager");
         Build.Add<RepositoryManager>("RepositoryManager");
         Build.Add<global::Developer>("Developer");
+    }
+}
+
+/// <summary>Shows the save test panel's number list, as the editor's inspector shows the field.</summary>
+public class NumberListView : MonoBehaviour
+{
+    public SaveTest source;
+    public Text text;
+
+    void Update()
+    {
+        text.text = "[" + string.Join(", ", source.integerList) + "]";
     }
 }
