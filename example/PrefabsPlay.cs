@@ -76,6 +76,8 @@ public static partial class Prefabs
         CapacityHUD capacity = Build.Add<CapacityHUD>("CapacityHUD", go.transform);
         capacity.capacityText = Build.Text("CapacityText", capacity.transform);
         player.capacityHUD = capacity;
+        go.AddComponent<Tombstone>().tombstoneSound = "tombstone";
+        player.animator.events.Add(new UnityEngine.AnimationEvent { trigger = "fall", time = 1f, functionName = "PlayTobmstoneSound" });
         player.daggerEffect = Effect("dagger_effect").gameObject;
         player.broadSwordEffect = Effect("broadsword_effect").gameObject;
         player.longSwordEffect = Effect("longsword_effect").gameObject;
@@ -165,6 +167,10 @@ public static partial class Prefabs
         launcher.projectile = arrow;
         launcher.projectileRange = 4;
         TrapClip(launcher, TrapType.ArrowLauncher, 2f, (0.8f, "PlayTrapSound"), (1f, "FireProjectile"));
+        Trap fire = Thing<Trap>("trap_fire").GetComponent<Trap>();
+        fire.projectile = ProjectilePrefab("fire");
+        fire.projectileRange = 3;
+        TrapClip(fire, TrapType.FireLauncher, 3f, (1.5f, "PlayTrapSound"), (1.6f, "FireProjectile"));
         Npc("npc_alec", NPCType.Blacksmith, "alec", "sc_alec_msg1", "sc_alec_msg3");
         Npc("npc_elder", NPCType.Elderman, "elder", "sc_elder_msg1", "sc_elder_msg2");
         Npc("npc_talker", NPCType.Talker, "talker", "sc_talker_msg1", "sc_talker_msg2");

@@ -78,12 +78,19 @@ public class FightTests
     }
 
     [Fact]
-    public void ASpikeTrapHurtsThePlayerStandingOnIt()
+    public void ASpikeTrapHurtsThePlayerStandingOnItAndALauncherShootsDownItsLine()
     {
-        Game.ToPlay(false);
+        PlayManager pm = Game.ToPlay(false);
         for (int i = 0; i < 20 && Game.Tile.y > 13; i++) Game.Type("up");
         Assert.Equal(new MapNode(5, 13), Game.Tile);
         int health = Game.Player.health;
+        Game.Type("wait 2");
+        Assert.True(Game.Player.health < health);
+
+        Game.Type("down", "wait 1.5");
+        Assert.Equal(new MapNode(5, 14), Game.Tile);
+        health = Game.Player.health;
+        pm.om.SpawnObject(new MapNode(2, 14), MapObjectType.standable, new SYNONEX.ObjectProperty { objectId = "trap_arrow", direction = Direction.Right }, -1, 1, false);
         Game.Type("wait 2");
         Assert.True(Game.Player.health < health);
         Game.NoErrors();

@@ -317,6 +317,7 @@ INSERT INTO thing VALUES ('shrine', 'shrine', 0);
 INSERT INTO thing VALUES ('gate_1', 'door', 0);
 INSERT INTO thing VALUES ('trap_spike', 'trap', 0);
 INSERT INTO thing VALUES ('trap_arrow', 'trap', 0);
+INSERT INTO thing VALUES ('trap_fire', 'trap', 0);
 INSERT INTO thing VALUES ('npc_alec', 'npc', 0);
 INSERT INTO thing VALUES ('npc_elder', 'npc', 0);
 INSERT INTO thing VALUES ('npc_talker', 'npc', 0);

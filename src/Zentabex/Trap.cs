@@ -41,9 +41,8 @@ namespace Zentabex
         }
 
         /// <summary>
-        /// Offsets are written for facing Up. Spike hits its own tile, and Fork and Chop hit one
-        /// tile at y - 1. Any other trap type ends with an empty range, so it attacks and fires
-        /// nothing.
+        /// Offsets are written for facing Up. Spike hits its own tile, Fork and Chop hit one tile at
+        /// y - 1, and the launchers fire from the tile at y - 1.
         /// </summary>
         public void InitRange()
         {
@@ -57,7 +56,7 @@ namespace Zentabex
             {
                 range.Add(new MapNode(0, -1));
             }
-            else if(trapType == TrapType.ChopMachine)
+            else if(trapType == TrapType.ChopMachine || trapType == TrapType.ArrowLauncher || trapType == TrapType.FireLauncher)
             {
                 range.Add(new MapNode(0, -1));
             }
