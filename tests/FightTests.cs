@@ -97,6 +97,22 @@ public class FightTests
     }
 
     [Fact]
+    public void TheBossesDeathOpensTheGateAndAFirstWinUnlocksTheEnemy()
+    {
+        PlayManager pm = Game.ToPlay(true, 4);
+        Door gate = pm.om.gateList.Single();
+        Enemy boss = pm.em.spawnedEnemyList.Single(e => e.isBoss);
+        Assert.False(gate.isOpen);
+        boss.TakeDamage(boss.health, Direction.Up, false, "Player");
+        Game.Type("wait 1");
+        Assert.True(gate.isOpen);
+        Assert.Equal((int)MapObjectType.standable, pm.mm.map.objects[gate.mapNode.x + 1, gate.mapNode.y]);
+        Assert.Equal(1, RepositoryManager.Instance.GetEnemyHistory("golem"));
+        Assert.Contains("PlayManager.enemyName: Golem", Game.Screen());
+        Game.NoErrors();
+    }
+
+    [Fact]
     public void AWeaponsRangeTurnsWithTheFacing()
     {
         Game.ToPlay(false);

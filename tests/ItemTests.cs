@@ -32,6 +32,22 @@ public class ItemTests
     }
 
     [Fact]
+    public void SelectingASlotShowsItsInfoAndTheLockAndJunkButtonsWork()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        Game.Type("click EquipmentSlot_1");
+        Assert.True(pm.pum.infoPanel.activeSelf);
+        Assert.Contains("InfoTitle: Stone axe", Game.Screen());
+        Game.Type("click LockButton");
+        Assert.True(pm.prm.toolSlot.isLocked);
+        Game.Type("click LockButton", "click JunkButton");
+        Assert.Equal(ItemType.none, pm.prm.toolSlot.itemType);
+        Assert.Contains(ItemsAt(5, 24), i => i.itemId == "axe_stone");
+        Assert.False(pm.pum.infoPanel.activeSelf);
+        Game.NoErrors();
+    }
+
+    [Fact]
     public void DrinkingAPotionRaisesHearts()
     {
         PlayManager pm = Game.ToPlay(false);
