@@ -66,7 +66,11 @@ public static partial class Scenes
         pum.infoPanelCloseButton = Build.Button("InfoCloseButton", pum.infoPanel.transform);
         pum.infoPanel.SetActive(false);
 
-        Transform dead = Build.Obj("DeadPanel", canvas).transform;
+        GameObject deadPanel = Build.Obj("DeadPanel", canvas);
+        pum.deadPanelAnimator = Build.Animator(deadPanel, ("fall", 0f, "Show"), ("gameover", 0f, "Show"), ("cleargame", 0f, "Show"), ("continue", 0f, "Hide"));
+        Transform dead = Build.Obj("DeadPanelContent", deadPanel.transform).transform;
+        deadPanel.AddComponent<PanelClip>().content = dead.gameObject;
+        dead.gameObject.SetActive(false);
         pum.continueWithAdButton = Build.Button("ContinueWithAdButton", dead);
         pum.continueWithCoinButton = Build.Button("ContinueWithCoinButton", dead);
         pum.reviveCostText = Build.Text("ReviveCost", pum.continueWithCoinButton.transform);
@@ -131,4 +135,15 @@ public static partial class Scenes
         }
         return list;
     }
+}
+
+/// <summary>The dead panel's slide clips: the panel's content shows when it falls or shows a
+/// result, and goes when the run continues.</summary>
+public class PanelClip : MonoBehaviour
+{
+    public GameObject content;
+
+    void Show() => content.SetActive(true);
+
+    void Hide() => content.SetActive(false);
 }

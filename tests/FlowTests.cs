@@ -163,6 +163,7 @@ public class FlowTests
         PlayManager pm = Game.ToPlay(false, 1, () => ScoreManager.Instance.SetBestScore(100));
         Game.Type("up");
         pm.pum.GameOver();
+        Game.Type("wait 0.1");
         Assert.Equal(100, ScoreManager.Instance.GetBestScore());
         Assert.Contains("TotalScore: 10", Game.Screen());
         Assert.DoesNotContain("(Best)", Game.Screen());
