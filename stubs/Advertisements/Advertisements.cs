@@ -15,9 +15,6 @@ namespace UnityEngine.Advertisements
     public static class Advertisement
     {
         public static ShowResult NextResult = ShowResult.Finished;
-        public static bool isInitialized => true;
-        public static bool IsReady(string placementId = null) => true;
-
         public static void Show(string placementId, ShowOptions options)
         {
             Debug.Log("[ads] show " + placementId + ": " + NextResult);

@@ -41,16 +41,12 @@ namespace UnityEngine
             public Vector3 position;
         }
         public int GetParticles(Particle[] particles) => particles.Length;
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        bool playing;
+        public void Play() => playing = true;
+        public void Stop() => playing = false;
     }
 
-    public class Light : Behaviour
-    {
-        public Color color = Color.white;
-        public float intensity = 1f;
-    }
+    public class Light : Behaviour { }
 
     public class Camera : Behaviour
     {
@@ -69,16 +65,9 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
-        public float volume = 1f;
-        public bool mute;
-        public void Play()
-        {
-            if (clip != null && !mute) Debug.Log("[sound] " + clip.name);
-        }
         public void PlayOneShot(AudioClip oneShot)
         {
-            if (oneShot != null && !mute) Debug.Log("[sound] " + oneShot.name);
+            if (oneShot != null) Debug.Log("[sound] " + oneShot.name);
         }
     }
 
@@ -105,15 +94,11 @@ namespace UnityEngine
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         readonly List<(float left, string function)> pending = new List<(float, string)>();
         float loopClock;
-        public string lastTrigger { get; private set; }
-
         public void SetTrigger(string name)
         {
-            lastTrigger = name;
             foreach (AnimationEvent e in events.Where(e => e.trigger == name)) pending.Add((e.time, e.functionName));
         }
         public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out bool v) && v;
 
         internal static void Tick(float deltaTime, float unscaledDeltaTime)
         {

@@ -11,7 +11,6 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 zero => new Vector2(0, 0);
         public static Vector2 one => new Vector2(1, 1);
-        public float magnitude => (float)Math.Sqrt(x * x + y * y);
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
@@ -29,9 +28,9 @@ namespace UnityEngine
         public Vector3(float x, float y) : this(x, y, 0) { }
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
-        public static Vector3 up => new Vector3(0, 1, 0);
-        public static Vector3 forward => new Vector3(0, 0, 1);
-        public static Vector3 right => new Vector3(1, 0, 0);
+        internal static Vector3 up => new Vector3(0, 1, 0);
+        internal static Vector3 forward => new Vector3(0, 0, 1);
+        internal static Vector3 right => new Vector3(1, 0, 0);
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -94,18 +93,6 @@ namespace UnityEngine
             float n = (float)Math.Sqrt(r.x * r.x + r.y * r.y + r.z * r.z + r.w * r.w);
             return new Quaternion(r.x / n, r.y / n, r.z / n, r.w / n);
         }
-
-        /// <summary>Yaw of the rotation in degrees, 0 to 360 (the game turns bodies about y only).</summary>
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                Vector3 f = this * Vector3.forward;
-                double yaw = Math.Atan2(f.x, f.z) * 180.0 / Math.PI;
-                if (yaw < 0) yaw += 360;
-                return new Vector3(0, (float)Math.Round(yaw, 3) % 360, 0);
-            }
-        }
     }
 
     [Serializable]
@@ -120,7 +107,6 @@ namespace UnityEngine
         public static Color blue => new Color(0, 0, 1);
         public static Color yellow => new Color(1, 0.92f, 0.016f);
         public static Color cyan => new Color(0, 1, 1);
-        public static Color clear => new Color(0, 0, 0, 0);
         public static bool operator ==(Color a, Color b) => a.r == b.r && a.g == b.g && a.b == b.b && a.a == b.a;
         public static bool operator !=(Color a, Color b) => !(a == b);
         public override bool Equals(object o) => o is Color c && this == c;
@@ -137,7 +123,6 @@ namespace UnityEngine
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
         public static int RoundToInt(float v) => (int)Math.Round(v, MidpointRounding.ToEven);
-        public static int FloorToInt(float v) => (int)Math.Floor(v);
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
@@ -181,7 +166,6 @@ namespace UnityEngine
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
         /// <summary>Float range: max included.</summary>
         public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
-        public static float value => (float)rng.NextDouble();
         public static Vector3 insideUnitSphere
         {
             get

@@ -197,8 +197,6 @@ namespace UnityEngine
             get => parent == null ? localRotation : parent.rotation * localRotation;
             set => localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 forward => rotation * Vector3.forward;
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
         public void SetParent(Transform newParent, bool worldPositionStays)
@@ -214,15 +212,9 @@ namespace UnityEngine
             if (!was && now) Engine.Activate(gameObject);
             else if (was && !now) Engine.Deactivate(gameObject);
         }
-
-        public Transform Find(string childName) => children.FirstOrDefault(c => c.name == childName);
     }
 
-    public class RectTransform : Transform
-    {
-        public Vector2 anchoredPosition;
-        public Vector2 sizeDelta;
-    }
+    public class RectTransform : Transform { }
 
     public sealed class Coroutine
     {
@@ -243,12 +235,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { Seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) { } }
 }

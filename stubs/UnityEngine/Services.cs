@@ -14,7 +14,6 @@ namespace UnityEngine
         /// <summary>Where log lines go; standard output unless the host says otherwise.</summary>
         public static Action<string> Sink = Console.WriteLine;
         public static void Log(object message) => Sink(message?.ToString() ?? "Null");
-        public static void LogWarning(object message) => Sink(message?.ToString() ?? "Null");
         public static void LogError(object message) => Sink(message?.ToString() ?? "Null");
     }
 
@@ -85,7 +84,6 @@ namespace UnityEngine
             => Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? e.GetInt32() : defaultValue;
         public static string GetString(string key, string defaultValue = "")
             => Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void SetInt(string key, int value) { Values[key] = JsonSerializer.SerializeToElement(value); Save(); }
         public static void SetString(string key, string value) { Values[key] = JsonSerializer.SerializeToElement(value); Save(); }
         public static void Save()
