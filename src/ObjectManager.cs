@@ -243,6 +243,11 @@ public class ObjectManager : MonoBehaviour
                     }
 
                     chest.Init(grid, Direction.Up, result);
+                    if (active)
+                    {
+                        chest.isOpened = true;
+                        chest.animator.SetTrigger("open");
+                    }
                 }
                 else if (gameObject.GetComponent<Box>() != null)
                 {
@@ -324,11 +329,12 @@ public class ObjectManager : MonoBehaviour
                         door.isGate = false;
                     }
 
-                    // An active flag, restored from a save, means the gate is already passed, so
-                    // it is no longer treated as a gate.
+                    // An active flag, restored from a save, means the door was open: it opens
+                    // again and is no longer treated as a gate.
                     if(active)
                     {
                         door.isGate = false;
+                        door.OpenDoor();
                     }
                     
                 }

@@ -90,7 +90,11 @@ public class PlayManager : MonoBehaviour
 
         if (isContinued)
         {
+            // A prayed shrine is rebuilt through Shrine.Interaction, which counts for the quest:
+            // no quest is active while the objects are rebuilt, and the saved one comes back after.
+            QuestManager.Instance.questId = null;
             mm.SpawnObjects(carried);
+            QuestManager.Instance.questId = carried.questId;
         }
         else
         {
@@ -123,15 +127,33 @@ public class PlayManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Puts the carried equipment on the player's model.
+    /// Puts the carried equipment on the player's model. The weapon is taken again through
+    /// AddItemToSlot, so a reloading weapon gets its shots and capacity HUD.
     /// </summary>
     void WearEquipment()
     {
-        if (prm.armorSlot.itemType == ItemType.armor) prm.SetArmorToPlayer(prm.armorSlot.itemData);
-        if (prm.shieldSlot.itemType == ItemType.shield) prm.SetShieldToPlayer(prm.shieldSlot.itemData);
-        if (prm.helmetSlot.itemType == ItemType.helmet) prm.SetHelmetToPlayer(prm.helmetSlot.itemData);
-        if (prm.weaponSlot.itemType == ItemType.weapon) prm.SetWeaponOrToolToPlayer(prm.weaponSlot.itemData);
-        else if (prm.toolSlot.itemType == ItemType.tool) prm.SetWeaponOrToolToPlayer(prm.toolSlot.itemData);
+        if (prm.armorSlot.itemType == ItemType.armor)
+        {
+            prm.SetArmorToPlayer(prm.armorSlot.itemData);
+        }
+        if (prm.shieldSlot.itemType == ItemType.shield)
+        {
+            prm.SetShieldToPlayer(prm.shieldSlot.itemData);
+        }
+        if (prm.helmetSlot.itemType == ItemType.helmet)
+        {
+            prm.SetHelmetToPlayer(prm.helmetSlot.itemData);
+        }
+        if (prm.weaponSlot.itemType == ItemType.weapon)
+        {
+            Slot weapon = prm.weaponSlot;
+            prm.AddItemToSlot(prm.weaponSlotIndex, weapon.itemType, weapon.itemId, weapon.durability, weapon.quantity);
+            prm.SetWeaponOrToolToPlayer(prm.weaponSlot.itemData);
+        }
+        else if (prm.toolSlot.itemType == ItemType.tool)
+        {
+            prm.SetWeaponOrToolToPlayer(prm.toolSlot.itemData);
+        }
     }
 
     public void AddScore(int value, ScoreType scoreType)
@@ -268,13 +290,15 @@ public class PlayManager : MonoBehaviour
             }
         }
         data.objectData = new List<SaveObjectData>();
+        HashSet<GameObject> saved = new HashSet<GameObject>();
         foreach (Dictionary<int, List<GameObject>> column in om.spawnedObjectDic.Values)
         {
             foreach (List<GameObject> cell in column.Values)
             {
                 foreach (GameObject go in cell)
                 {
-                    if (go != null)
+                    // A door is listed under both of its cells; it is saved once.
+                    if (go != null && saved.Add(go))
                     {
                         data.objectData.Add(MakeSaveObjectData(go));
                     }
@@ -307,7 +331,7 @@ public class PlayManager : MonoBehaviour
         FieldThing thing = go.GetComponent<FieldThing>();
         sod.objectId = thing.thingId;
         sod.objectType = thing is Trap || thing is StageEvent ? MapObjectType.standable : MapObjectType.nonstandable;
-        if (thing is Chest) sod.stringValue1 = ((Chest)thing).isOpened ? string.Empty : ((Chest)thing).contents;
+        if (thing is Chest) { sod.stringValue1 = ((Chest)thing).contents; sod.boolValue = ((Chest)thing).isOpened; }
         else if (thing is Box) sod.stringValue1 = ((Box)thing).contents;
         else if (thing is Zentabex.Tree) { sod.stringValue1 = ((Zentabex.Tree)thing).contents; sod.integerValue1 = ((Zentabex.Tree)thing).durability; }
         else if (thing is Rock) sod.integerValue1 = ((Rock)thing).durability;

@@ -99,7 +99,7 @@ public class FlowTests
     {
         PlayManager pm = Game.ToPlay(false);
         Game.Hold(pm.em.spawnedEnemyList.Single());
-        Game.Give("sword_iron");
+        Game.Give("bow_wooden");
         Game.Type("left");
         for (int i = 0; i < 30 && Game.Tile.y > 0; i++) Game.Type("up");
         Game.Type("wait 1");
@@ -108,9 +108,10 @@ public class FlowTests
         Assert.Equal(1, RepositoryManager.Instance.GetStageHistory(99));
         PlayManager next = Game.Pm;
         Assert.NotSame(pm, next);
-        Assert.Equal("sword_iron", next.prm.weaponSlot.itemId);
+        Assert.Equal("bow_wooden", next.prm.weaponSlot.itemId);
         Assert.Equal("axe_stone", next.prm.toolSlot.itemId);
         Assert.Contains("StageName: Stage 1", Game.Screen());
+        Assert.Contains("CapacityText: 3/3", Game.Screen());
         Game.NoErrors();
     }
 
@@ -130,11 +131,17 @@ public class FlowTests
     }
 
     [Fact]
-    public void GivingUpSavesAndPlayingAgainContinuesOnTheSameTileWithTheSameSlots()
+    public void GivingUpSavesAndPlayingAgainContinuesTheRunAsItWas()
     {
-        PlayManager pm = Game.ToPlay(false);
+        PlayManager pm = Game.ToPlay(true);
         Game.Type("up", "left", "down");
         MapNode tile = Game.Tile;
+        pm.om.GetObjectsFromDic(new MapNode(5, 29))[0].GetComponent<Shrine>().Interaction(true);
+        pm.om.GetObjectsFromDic(new MapNode(9, 34))[0].GetComponent<Chest>().OpenChest();
+        pm.mm.objectsSectorList[0].gameObject.SetActive(true);
+        Game.Type("wait 0.1");
+        pm.om.GetObjectsFromDic(new MapNode(5, 3))[0].GetComponent<Door>().Interaction();
+        int score = ScoreManager.Instance.GetScore();
         Game.Type("click PauseButton", "click GiveUpButton", "wait 1");
         Assert.Equal("Main", Engine.SceneName);
         Game.Type("click TapToPlayButton", "wait 1");
@@ -143,9 +150,12 @@ public class FlowTests
         Assert.Equal("dagger_wooden", again.prm.weaponSlot.itemId);
         Assert.Equal("axe_stone", again.prm.toolSlot.itemId);
         Assert.Contains("EquipmentSlotItem_0: [item_dagger_wooden]", Game.Screen());
-        Assert.Equal(10, ScoreManager.Instance.GetScore());
-        Assert.DoesNotContain(again.om.GetObjectsFromDic(new MapNode(5, 23)) ?? new List<GameObject>(), o => o != null);
-        Assert.Single(again.em.spawnedEnemyList);
+        Assert.Equal(score, ScoreManager.Instance.GetScore());
+        Assert.Equal(("shrine", 1), (QuestManager.Instance.questId, QuestManager.Instance.questValue));
+        Assert.True(again.om.GetObjectsFromDic(new MapNode(9, 34))[0].GetComponent<Chest>().isOpened);
+        Door gate = again.om.GetObjectsFromDic(new MapNode(4, 3)).Single().GetComponent<Door>();
+        Assert.True(gate.isOpen);
+        Assert.Equal((int)MapObjectType.standable, again.mm.map.objects[5, 3]);
         Game.NoErrors();
     }
 
