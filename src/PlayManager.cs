@@ -172,7 +172,8 @@ public class PlayManager : MonoBehaviour
 
     /// <summary>
     /// A message of a stage event. "clear" ends the stage: its history is recorded at the current
-    /// difficulty, then the run goes on to the next stage, or shows the cleared game after the last.
+    /// difficulty, then the run goes on to the next stage, or shows the cleared game after the last
+    /// and unlocks the next difficulty.
     /// </summary>
     public void ProcessStageEvent(string message)
     {
@@ -194,6 +195,12 @@ public class PlayManager : MonoBehaviour
 
         if (currentStageData.nextStageNumber == 0)
         {
+            // Clearing the game opens the next difficulty: StagePanel unlocks it by stage 1's history.
+            int unlocked = Mathf.Min(difficulty + 1, (int)GameDifficulty.hell);
+            if (RepositoryManager.Instance.GetStageHistory(1) < unlocked)
+            {
+                RepositoryManager.Instance.SetStageHistory(1, unlocked);
+            }
             isGamePlaying = false;
             SaveManager.Instance.RemoveSave();
             pum.ClearGame();

@@ -35,7 +35,7 @@ public static class Game
         ToTitle();
         if (tutorialDone) Zentabex.GameManager.Instance.SetTutorialStatus(1);
         beforeTap?.Invoke();
-        UnityEngine.Object.FindObjectOfType<Zentabex.MainManager>().startStageNumber = startStage;
+        PlayerPrefs.SetInt("startstage" + (int)Zentabex.GameManager.Instance.GetGameDifficulty(), startStage);
         Type("click TapToPlayButton", "wait 1");
         Assert.Equal("Play", Engine.SceneName);
         return Pm;

@@ -31,23 +31,20 @@ public class StartTests
     }
 
     [Fact]
-    public void StagePanelLocksDifficultiesUntilClearedAndKeepsTheChosenStartStage()
+    public void ClearingTheGameUnlocksTheNextDifficultyAndEachDifficultyStartsAtItsChosenStage()
     {
-        Game.ToTitle();
+        PlayManager pm = Game.ToPlay(true, 4);
+        pm.ProcessStageEvent("clear");
+        Game.ToTitle(Game.DataPath);
         Game.Type("click StageSelectButton");
-        Assert.Contains("locked buttons: NightmareButton, HellButton, StageButton, StageButton, StageButton", Game.Screen());
-
-        RepositoryManager.Instance.SetStageHistory(1, 2);
-        RepositoryManager.Instance.SetStageHistory(3, 2);
-        Game.ToTitle(Game.DataPath);
-        Game.Type("click StageSelectButton", "click NightmareButton");
-        Assert.Equal(GameDifficulty.nightmare, GameManager.Instance.GetGameDifficulty());
         Assert.Contains("locked buttons: HellButton, StageButton", Game.Screen());
-        Game.Type("click StageButton 2");
-        Assert.Equal(3, Object.FindObjectOfType<MainManager>().startStageNumber);
+        Game.Type("click StageButton 3", "click NightmareButton");
+        Assert.Contains("locked buttons: HellButton, StageButton, StageButton", Game.Screen());
+        Game.Type("click StageButton 1");
 
         Game.ToTitle(Game.DataPath);
-        Assert.Equal(3, Object.FindObjectOfType<MainManager>().startStageNumber);
+        Game.Type("click StageSelectButton", "click NormalButton", "click CloseStagePanelButton", "click TapToPlayButton", "wait 1");
+        Assert.Contains("StageName: Stage 4", Game.Screen());
         Game.NoErrors();
     }
 
