@@ -83,6 +83,8 @@ public static class Host
             case "space": return Press(KeyCode.Space);
             case "q": return Press(KeyCode.Q);
             case "w": return Press(KeyCode.W);
+            case "swipe": return Swipe(argument);
+            case "tap": return Swipe("");
             case "wait": Run(float.Parse(argument, System.Globalization.CultureInfo.InvariantCulture)); return "";
             case "click": return Click(argument);
             case "screen": return Screen();
@@ -93,6 +95,33 @@ public static class Host
     static string Press(KeyCode key)
     {
         Input.PressKey(key);
+        Run(CommandSeconds);
+        return "";
+    }
+
+    /// <summary>A finger on the screen: down, dragged 20 px a frame for three frames toward the
+    /// way (none for a tap), and up; then 0.5 s run.</summary>
+    static string Swipe(string way)
+    {
+        Vector3 step;
+        switch (way)
+        {
+            case "up": step = new Vector3(0, 20, 0); break;
+            case "down": step = new Vector3(0, -20, 0); break;
+            case "left": step = new Vector3(-20, 0, 0); break;
+            case "right": step = new Vector3(20, 0, 0); break;
+            case "": step = Vector3.zero; break;
+            default: return "unknown swipe: " + way;
+        }
+        Vector3 at = new Vector3(200, 200, 0);
+        Input.SetMouseButton(0, true, at);
+        for (int i = 0; i < 3; i++)
+        {
+            Run(FrameLength);
+            at = at + step;
+            Input.mousePosition = at;
+        }
+        Input.SetMouseButton(0, false, at);
         Run(CommandSeconds);
         return "";
     }

@@ -67,25 +67,29 @@ public static partial class Scenes
         pum.infoPanel.SetActive(false);
 
         GameObject deadPanel = Build.Obj("DeadPanel", canvas);
-        pum.deadPanelAnimator = Build.Animator(deadPanel, ("fall", 0f, "Show"), ("gameover", 0f, "Show"), ("cleargame", 0f, "Show"), ("continue", 0f, "Hide"));
-        Transform dead = Build.Obj("DeadPanelContent", deadPanel.transform).transform;
-        deadPanel.AddComponent<PanelClip>().content = dead.gameObject;
-        dead.gameObject.SetActive(false);
-        pum.continueWithAdButton = Build.Button("ContinueWithAdButton", dead);
-        pum.continueWithCoinButton = Build.Button("ContinueWithCoinButton", dead);
+        pum.deadPanelAnimator = Build.Animator(deadPanel, ("fall", 0f, "Fall"), ("gameover", 0f, "Result"), ("cleargame", 0f, "Result"), ("continue", 0f, "Continue"));
+        PanelClip deadClip = deadPanel.AddComponent<PanelClip>();
+        Transform revive = Build.Obj("RevivePanel", deadPanel.transform).transform;
+        Transform result = Build.Obj("ResultPanel", deadPanel.transform).transform;
+        deadClip.revive = revive.gameObject;
+        deadClip.result = result.gameObject;
+        revive.gameObject.SetActive(false);
+        result.gameObject.SetActive(false);
+        pum.continueWithAdButton = Build.Button("ContinueWithAdButton", revive);
+        pum.continueWithCoinButton = Build.Button("ContinueWithCoinButton", revive);
         pum.reviveCostText = Build.Text("ReviveCost", pum.continueWithCoinButton.transform);
-        pum.gameOverButton = Build.Button("GameOverButton", dead);
-        pum.mainButton = Build.Button("MainButton", dead);
-        pum.doubleCoinButton = Build.Button("DoubleCoinButton", dead);
-        pum.resultLabel = Build.Text("Result", dead);
-        pum.killScore = Build.Text("KillScore", dead);
-        pum.comboScore = Build.Text("ComboScore", dead);
-        pum.coinScore = Build.Text("CoinScore", dead);
-        pum.craftingScore = Build.Text("CraftScore", dead);
-        pum.shrineScore = Build.Text("ShrineScore", dead);
-        pum.questScore = Build.Text("QuestScore", dead);
-        pum.totalScore = Build.Text("TotalScore", dead);
-        pum.reviveHeartContainer = Build.Obj("ReviveHearts", dead).transform;
+        pum.gameOverButton = Build.Button("GameOverButton", revive);
+        pum.reviveHeartContainer = Build.Obj("ReviveHearts", revive).transform;
+        pum.mainButton = Build.Button("MainButton", result);
+        pum.doubleCoinButton = Build.Button("DoubleCoinButton", result);
+        pum.resultLabel = Build.Text("Result", result);
+        pum.killScore = Build.Text("KillScore", result);
+        pum.comboScore = Build.Text("ComboScore", result);
+        pum.coinScore = Build.Text("CoinScore", result);
+        pum.craftingScore = Build.Text("CraftScore", result);
+        pum.shrineScore = Build.Text("ShrineScore", result);
+        pum.questScore = Build.Text("QuestScore", result);
+        pum.totalScore = Build.Text("TotalScore", result);
         pum.counterText = Build.Text("Counter", canvas);
         pum.subCounterText = Build.Text("SubCounter", canvas);
         pum.adAndCoinWrapper = Build.Obj("AdAndCoin", canvas);
@@ -94,7 +98,8 @@ public static partial class Scenes
 
         PausePanel pausePanel = Build.Add<PausePanel>("PausePanel", canvas);
         pum.pausePanel = pausePanel.transform;
-        pum.pauseAnimator = Build.Animator(pausePanel.gameObject, ("fadeout", 0.3f, "OnPausePanelFadeOut"));
+        pum.pauseAnimator = Build.Animator(pausePanel.gameObject, ("fadeout", 0.3f, "OnPausePanelFadeOut"), ("fadeout", 0.3f, "Hide"));
+        pausePanel.gameObject.AddComponent<PanelClip>();
         pum.pauseAnimator.updateMode = AnimatorUpdateMode.UnscaledTime;
         pum.pauseButton = Build.Button("PauseButton", canvas);
         pum.resumeButton = Build.Button("ResumeButton", pausePanel.transform);
@@ -102,6 +107,7 @@ public static partial class Scenes
         LanguageComponent giveUp = pum.giveUpOnPauseButton.gameObject.AddComponent<LanguageComponent>();
         giveUp.target = Build.Text("GiveUpText", pum.giveUpOnPauseButton.transform);
         giveUp.key = "ui_giveup";
+        pausePanel.gameObject.SetActive(false);
         pum.skipTutorialPanel = Build.Obj("SkipTutorialPanel", canvas).transform;
         pum.skipTutorialButton = Build.Button("SkipTutorialButton", pum.skipTutorialPanel);
         pum.skipTutorialPanel.gameObject.SetActive(false);
@@ -137,13 +143,23 @@ public static partial class Scenes
     }
 }
 
-/// <summary>The dead panel's slide clips: the panel's content shows when it falls or shows a
-/// result, and goes when the run continues.</summary>
+/// <summary>The panels' clips: the dead panel shows its revive buttons when it falls and its
+/// result on a game over or a cleared game, and drops the revive buttons when the run continues;
+/// the pause panel's fade-out ends hidden.</summary>
 public class PanelClip : MonoBehaviour
 {
-    public GameObject content;
+    public GameObject revive;
+    public GameObject result;
 
-    void Show() => content.SetActive(true);
+    void Fall() => revive.SetActive(true);
 
-    void Hide() => content.SetActive(false);
+    void Result()
+    {
+        revive.SetActive(false);
+        result.SetActive(true);
+    }
+
+    void Continue() => revive.SetActive(false);
+
+    void Hide() => gameObject.SetActive(false);
 }

@@ -112,6 +112,7 @@ public class FlowTests
         Assert.Equal("axe_stone", next.prm.toolSlot.itemId);
         Assert.Contains("StageName: Stage 1", Game.Screen());
         Assert.Contains("CapacityText: 3/3", Game.Screen());
+        Assert.Equal(3, Game.Screen().Split('\n').Count(line => line.StartsWith("Slot_heart_")));
         Game.NoErrors();
     }
 

@@ -38,10 +38,7 @@ public class RunTests
     public void SwipesAndTheDpadButtonsMoveThePlayerToo()
     {
         Game.ToPlay(false);
-        Input.SetMouseButton(0, true, new Vector3(100, 100, 0));
-        Host.Run(0.05f);
-        Input.SetMouseButton(0, false, new Vector3(100, 200, 0));
-        Host.Run(0.5f);
+        Game.Type("swipe up");
         Assert.Equal(new MapNode(5, 23), Game.Tile);
 
         Game.ToPlay(false, 1, () => PlayerPrefs.SetString("control", "dpad"));

@@ -21,18 +21,16 @@ namespace GooglePlayGames
     public class PlayGamesPlatform : ISocialPlatform, ILocalUser
     {
         public static bool DebugLogEnabled;
-        public static PlayGamesPlatform Instance { get; private set; }
+        public static PlayGamesPlatform Instance { get; } = new PlayGamesPlatform();
         bool signedIn;
 
         public static void InitializeInstance(BasicApi.PlayGamesClientConfiguration configuration)
         {
-            Instance = new PlayGamesPlatform();
             Log("initialized");
         }
 
         public static PlayGamesPlatform Activate()
         {
-            if (Instance == null) Instance = new PlayGamesPlatform();
             Social.Active = Instance;
             Log("activated");
             return Instance;

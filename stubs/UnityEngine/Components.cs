@@ -35,12 +35,12 @@ namespace UnityEngine
         public MainModule main = new MainModule { startLifetimeMultiplier = 1f };
         public Color startColor = Color.white;
 
-        /// <summary>One particle; with no simulation here they all stay at the system's origin.</summary>
+        /// <summary>One particle; nothing is simulated here, so a system holds none.</summary>
         public struct Particle
         {
             public Vector3 position;
         }
-        public int GetParticles(Particle[] particles) => particles.Length;
+        public int GetParticles(Particle[] particles) => 0;
         bool playing;
         public void Play() => playing = true;
         public void Stop() => playing = false;

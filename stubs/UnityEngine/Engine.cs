@@ -232,7 +232,7 @@ namespace UnityEngine
                 Debug.Log("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine { Owner = owner, Root = routine, MethodName = methodName };
+            var co = new Coroutine { Owner = owner, MethodName = methodName };
             co.Stack.Push(routine);
             coroutines.Add(co);
             Step(co);
@@ -362,6 +362,7 @@ namespace UnityEngine
         {
             var go = new GameObject(source.name) { tag = source.tag, layer = source.layer, active = source.active };
             map[source] = go;
+            if (source.transform is RectTransform) go.AddComponent<RectTransform>();
             map[source.transform] = go.transform;
             foreach (Component c in source.Components.Skip(1))
             {

@@ -84,7 +84,13 @@ namespace UnityEngine
         {
             Component c = Engine.Create(type);
             c.owner = this;
-            components.Add(c);
+            if (c is RectTransform rect)
+            {
+                // A RectTransform is the object's transform: it takes the plain one's place.
+                rect.Replace(transform);
+                components[0] = rect;
+            }
+            else components.Add(c);
             Engine.Added(c);
             return c;
         }
@@ -125,10 +131,8 @@ namespace UnityEngine
         public bool CompareTag(string t) => owner.CompareTag(t);
         public T GetComponent<T>() => owner.GetComponent<T>();
         public Component GetComponent(Type type) => owner.GetComponent(type);
-        public T[] GetComponents<T>() => owner.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null) => owner.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -155,7 +159,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName)
             => Engine.StartCoroutine(this, (IEnumerator)Engine.Call(this, methodName, null), methodName);
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, c => c == routine);
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, c => c.Root == routine);
         public void StopCoroutine(string methodName) => Engine.StopCoroutine(this, c => c.MethodName == methodName);
         public void StopAllCoroutines() => Engine.StopCoroutine(this, c => true);
         public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time);
@@ -214,22 +217,31 @@ namespace UnityEngine
         }
     }
 
-    public class RectTransform : Transform { }
+    public class RectTransform : Transform
+    {
+        internal void Replace(Transform plain)
+        {
+            localPosition = plain.localPosition;
+            localRotation = plain.localRotation;
+            localScale = plain.localScale;
+            parentTransform = plain.parentTransform;
+            if (parentTransform != null) parentTransform.children[parentTransform.children.IndexOf(plain)] = this;
+            foreach (Transform child in plain.children) child.parentTransform = this;
+            children.AddRange(plain.children);
+        }
+    }
 
     public sealed class Coroutine
     {
         internal MonoBehaviour Owner;
         internal string MethodName;
-        internal IEnumerator Root;
         internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
         internal Func<bool> Waiting;
         internal int SteppedFrame = -1;
         internal bool Done;
     }
 
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float Seconds;
         public WaitForSeconds(float seconds) { Seconds = seconds; }

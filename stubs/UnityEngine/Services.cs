@@ -152,10 +152,8 @@ namespace UnityEngine
         {
             string path = url.StartsWith("file://") ? url.Substring(7) : url;
             if (File.Exists(path)) bytes = File.ReadAllBytes(path);
-            else error = "file not found: " + url;
         }
         public byte[] bytes { get; }
-        public string error { get; }
         public int bytesDownloaded => bytes?.Length ?? 0;
         public bool isDone => true;
     }
@@ -181,15 +179,9 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name;
-    }
-
     public static class SceneManager
     {
         /// <summary>Loads the scene at the end of the current frame, through the builder the host registered.</summary>
         public static void LoadScene(string sceneName) => Engine.RequestScene(sceneName);
-        public static Scene GetActiveScene() => new Scene { name = Engine.SceneName };
     }
 }
