@@ -131,7 +131,8 @@ public static partial class Prefabs
         string[] itemIds = {
             "fist", "dagger_wooden", "sword_iron", "spear_iron", "bow_wooden", "waraxe_iron", "longsword_steel", "hand", "axe_stone",
             "pickaxe_stone", "body", "armor_leather", "lefthand", "shield_wooden", "head", "helmet_leather", "potion_hp", "bomb",
-            "wood", "stone", "iron", "gem", "mushroom", "coin_yellow", "coin_red", "coin_blue" };
+            "wood", "stone", "iron", "gem", "mushroom", "coin_yellow", "coin_red", "coin_blue",
+            "crossbow_iron", "shotgun_iron", "warhammer_iron" };
         foreach (string itemId in itemIds)
         {
             GameObject go = Build.Prefab(itemId);
@@ -171,6 +172,11 @@ public static partial class Prefabs
         fire.projectile = ProjectilePrefab("fire");
         fire.projectileRange = 3;
         TrapClip(fire, TrapType.FireLauncher, 3f, (1.5f, "PlayTrapSound"), (1.6f, "FireProjectile"));
+        Trap fork = Thing<Trap>("trap_fork").GetComponent<Trap>();
+        TrapClip(fork, TrapType.ForkMachine, 4f, (0f, "SetDirectionUp"), (0.4f, "PlayTrapSound"), (0.5f, "Attack"), (1f, "SetDirectionRight"), (1.5f, "Attack"),
+            (2f, "SetDirectionDown"), (2.5f, "Attack"), (3f, "SetDirectionLeft"), (3.5f, "Attack"));
+        Trap chop = Thing<Trap>("trap_chop").GetComponent<Trap>();
+        TrapClip(chop, TrapType.ChopMachine, 2f, (0f, "SetDirectionLeft"), (0.4f, "PlayTrapSound"), (0.5f, "Attack"), (1f, "SetDirectionRight"), (1.5f, "Attack"));
         Npc("npc_alec", NPCType.Blacksmith, "alec", "sc_alec_msg1", "sc_alec_msg3");
         Npc("npc_elder", NPCType.Elderman, "elder", "sc_elder_msg1", "sc_elder_msg2");
         Npc("npc_talker", NPCType.Talker, "talker", "sc_talker_msg1", "sc_talker_msg2");

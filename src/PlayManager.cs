@@ -341,7 +341,6 @@ public class PlayManager : MonoBehaviour
         if (thing is Chest) { sod.stringValue1 = ((Chest)thing).contents; sod.boolValue = ((Chest)thing).isOpened; }
         else if (thing is Box) sod.stringValue1 = ((Box)thing).contents;
         else if (thing is Zentabex.Tree) { sod.stringValue1 = ((Zentabex.Tree)thing).contents; sod.integerValue1 = ((Zentabex.Tree)thing).durability; }
-        else if (thing is Rock) sod.integerValue1 = ((Rock)thing).durability;
         else if (thing is Sign) { sod.stringValue1 = ((Sign)thing).title; sod.stringValue2 = ((Sign)thing).message; }
         else if (thing is Trap) sod.floatValue1 = ((Trap)thing).delay;
         else if (thing is StageEvent) sod.stringValue1 = ((StageEvent)thing).message;

@@ -49,6 +49,16 @@ public class FightTests
     }
 
     [Fact]
+    public void AFleeingEnemyStepsAwayFromThePlayer()
+    {
+        Game.ToPlay(false);
+        Enemy archer = Game.SpawnEnemy("skeleton_archer", 7, 26);
+        Game.Type("wait 3");
+        Assert.True(archer.mapNode.x + archer.mapNode.y > 7 + 26, "(" + archer.mapNode.x + "," + archer.mapNode.y + ")");
+        Game.NoErrors();
+    }
+
+    [Fact]
     public void ABowShotFromTwoTilesAwayHits()
     {
         Game.ToPlay(false);
@@ -60,11 +70,13 @@ public class FightTests
     }
 
     [Fact]
-    public void ABombBlastRemovesABoxAndHurtsAnEnemyButStopsAtBlockingTerrain()
+    public void ABombBlastRemovesABoxFellsATreeAndARockAndHurtsAnEnemyButStopsAtBlockingTerrain()
     {
         PlayManager pm = Game.ToPlay(false);
         Game.Give("bomb", 2);
         pm.om.SpawnObject(new MapNode(5, 22), MapObjectType.nonstandable, new SYNONEX.ObjectProperty { objectId = "box_type1" }, -1, 1, false);
+        pm.om.SpawnObject(new MapNode(5, 23), MapObjectType.nonstandable, new SYNONEX.ObjectProperty { objectId = "tree_1" }, 1, 1, false);
+        pm.om.SpawnObject(new MapNode(4, 24), MapObjectType.nonstandable, new SYNONEX.ObjectProperty { objectId = "rock_1" }, 1, 1, false);
         Enemy slime = Game.SpawnEnemy("slime", 3, 24);
         Enemy behindWall = Game.SpawnEnemy("slime", 7, 24);
         pm.mm.map.terrain[6, 24] = (int)TerrainType.outter;
@@ -74,11 +86,14 @@ public class FightTests
         Assert.Null(pm.om.GetObjectsFromDic(new MapNode(5, 22)).FirstOrDefault(o => o != null && o.GetComponent<Box>() != null));
         Assert.True(slime.health < slime.startingHealth);
         Assert.Equal(behindWall.startingHealth, behindWall.health);
+        Assert.DoesNotContain(pm.om.GetObjectsFromDic(new MapNode(5, 23)).Concat(pm.om.GetObjectsFromDic(new MapNode(4, 24))), o => o.GetComponent<Zentabex.Tree>() != null);
+        Assert.Empty(Object.FindObjectsOfType<Bomb>());
+        Assert.Contains("[sound] bomb_fire", Game.Log);
         Game.NoErrors();
     }
 
     [Fact]
-    public void ASpikeTrapHurtsThePlayerStandingOnItAndALauncherShootsDownItsLine()
+    public void ASpikeTrapHurtsThePlayerStandingOnItALauncherShootsDownItsLineAndAChopMachineSwingsAtItsSide()
     {
         PlayManager pm = Game.ToPlay(false);
         for (int i = 0; i < 20 && Game.Tile.y > 13; i++) Game.Type("up");
@@ -91,6 +106,14 @@ public class FightTests
         Assert.Equal(new MapNode(5, 14), Game.Tile);
         health = Game.Player.health;
         pm.om.SpawnObject(new MapNode(2, 14), MapObjectType.standable, new SYNONEX.ObjectProperty { objectId = "trap_arrow", direction = Direction.Right }, -1, 1, false);
+        Game.Type("wait 2");
+        Assert.True(Game.Player.health < health);
+        Game.NoErrors();
+
+        Game.ToPlay(true);
+        Game.Type("down", "down", "right", "right");
+        Assert.Equal(new MapNode(7, 46), Game.Tile);
+        health = Game.Player.health;
         Game.Type("wait 2");
         Assert.True(Game.Player.health < health);
         Game.NoErrors();

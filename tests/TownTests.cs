@@ -56,7 +56,7 @@ public class TownTests
         ScoreManager.Instance.RemoveCoinFromBalance(95);
         Game.Type("left");
         Assert.Equal(1, pm.prm.weaponSlot.durability);
-        Assert.True(pm.pum.adAndCoinButton.gameObject.activeSelf);
+        Assert.True(pm.pum.adAndCoinButton.gameObject.activeInHierarchy);
         Game.NoErrors();
     }
 

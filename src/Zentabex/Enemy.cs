@@ -698,9 +698,9 @@ namespace Zentabex
             MapNode enemyMapNode = mapNode;
             MapNode playerMapNode = mapNodeTarget.mapNode;
 
-            // The search centre is the enemy-minus-player offset, used as an absolute grid
-            // position, and the search rings grow outward from it.
-            MapNode sortMapNode = new MapNode(enemyMapNode.x - playerMapNode.x, enemyMapNode.y - playerMapNode.y);
+            // The search centre is the enemy's tile moved away from the player by the
+            // enemy-minus-player offset, and the search rings grow outward from it.
+            MapNode sortMapNode = new MapNode(enemyMapNode.x + (enemyMapNode.x - playerMapNode.x), enemyMapNode.y + (enemyMapNode.y - playerMapNode.y));
 
             int step = 0;
 

@@ -212,9 +212,10 @@ namespace Zentabex
                 {
                     messageHUD.UpdateMessageUI(LanguageManager.Instance.GetTranslate("sc_" + npcId), LanguageManager.Instance.GetTranslate("sc_alec_msg3"));
 
-                    // Without enough coins, the ad-and-coin button is shown and then passed to
-                    // DisableAdAndCoinButton.
+                    // Without enough coins, the ad-and-coin button and its wrapper are shown and
+                    // then passed to DisableAdAndCoinButton.
                     pm.pum.adAndCoinButton.gameObject.SetActive(true);
+                    pm.pum.adAndCoinWrapper.SetActive(true);
                     pm.pum.DisableAdAndCoinButton(5);
                 }
             }

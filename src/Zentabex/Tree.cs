@@ -10,6 +10,20 @@ namespace Zentabex
     {
         public string contents;
         public int durability;
+        public bool dead;
+
+        /// <summary>
+        /// A worn-out tree falls here, on a frame after the hit as a box breaks, so a hit looping
+        /// over the cell's objects never sees the cell change under it.
+        /// </summary>
+        private void Update()
+        {
+            if (dead)
+            {
+                dead = false;
+                Gathered(RollDrop());
+            }
+        }
 
         public void Init(MapNode _grid, Direction _direction, int _durability)
         {
@@ -27,23 +41,24 @@ namespace Zentabex
             pm.pum.MakeCanvasMessageHud(gameObject.transform, damage.ToString(), Color.white, Vector3.zero);
             if (durability <= 0)
             {
-                string drop = contents;
-                if (drop == null || drop.Equals(string.Empty))
-                {
-                    drop = RollReward(GameManager.Instance.prng, data, this);
-                }
-                Gathered(this, drop);
+                dead = true;
             }
         }
 
         /// <summary>
-        /// The thing's own loot table at its reward ratio; an empty id means nothing drops.
+        /// The tree's contents, or else its own loot table at its reward ratio; an empty id means
+        /// nothing drops.
         /// </summary>
-        public static string RollReward(System.Random prng, ThingModel thingData, FieldThing thing)
+        protected virtual string RollDrop()
         {
-            if (prng.Next(0, 100) < thingData.rewardRatio)
+            if (contents != null && !contents.Equals(string.Empty))
             {
-                return thing.GetItemIdUsingRangeValue(prng.Next(0, thingData.maxItemRangeValue));
+                return contents;
+            }
+            System.Random prng = GameManager.Instance.prng;
+            if (prng.Next(0, 100) < data.rewardRatio)
+            {
+                return GetItemIdUsingRangeValue(prng.Next(0, data.maxItemRangeValue));
             }
             return string.Empty;
         }
@@ -51,19 +66,18 @@ namespace Zentabex
         /// <summary>
         /// Drops the item on the thing's cell, then frees the cell and removes the thing.
         /// </summary>
-        public static void Gathered(FieldThing thing, string drop)
+        void Gathered(string drop)
         {
-            PlayManager pm = thing.pm;
-            pm.om.RemoveObjectInDic(thing.mapNode, thing.gameObject.GetInstanceID());
-            pm.mm.map.SetObjectData(thing.mapNode, MapObjectType.empty);
-            pm.mm.map.UpdateGridValues(thing.mapNode);
+            pm.om.RemoveObjectInDic(mapNode, gameObject.GetInstanceID());
+            pm.mm.map.SetObjectData(mapNode, MapObjectType.empty);
+            pm.mm.map.UpdateGridValues(mapNode);
             if (drop != null && !drop.Equals(string.Empty))
             {
                 SYNONEX.ObjectProperty objectProperty = new SYNONEX.ObjectProperty();
                 objectProperty.objectId = drop;
-                pm.om.SpawnObject(thing.mapNode, MapObjectType.item, objectProperty, -1, 1, false);
+                pm.om.SpawnObject(mapNode, MapObjectType.item, objectProperty, -1, 1, false);
             }
-            Destroy(thing.gameObject);
+            Destroy(gameObject);
         }
     }
 }
