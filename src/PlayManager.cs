@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Zentabex;
+using Tree = Zentabex.Tree;
 
 /// <summary>
 /// The play scene's manager: builds the current stage, spawns the player and the map's objects,
@@ -250,8 +251,7 @@ public class PlayManager : MonoBehaviour
 
     public void EndRun()
     {
-        Time.timeScale = 1;
-        SceneManager.LoadScene("Main");
+        GiveUpGame();
     }
 
     public void SaveGame()
@@ -338,15 +338,45 @@ public class PlayManager : MonoBehaviour
         FieldThing thing = go.GetComponent<FieldThing>();
         sod.objectId = thing.thingId;
         sod.objectType = thing is Trap || thing is StageEvent ? MapObjectType.standable : MapObjectType.nonstandable;
-        if (thing is Chest) { sod.stringValue1 = ((Chest)thing).contents; sod.boolValue = ((Chest)thing).isOpened; }
-        else if (thing is Box) sod.stringValue1 = ((Box)thing).contents;
-        else if (thing is Zentabex.Tree) { sod.stringValue1 = ((Zentabex.Tree)thing).contents; sod.integerValue1 = ((Zentabex.Tree)thing).durability; }
-        else if (thing is Sign) { sod.stringValue1 = ((Sign)thing).title; sod.stringValue2 = ((Sign)thing).message; }
-        else if (thing is Trap) sod.floatValue1 = ((Trap)thing).delay;
-        else if (thing is StageEvent) sod.stringValue1 = ((StageEvent)thing).message;
-        else if (thing is NPC) sod.boolValue = ((NPC)thing).isInteracted;
-        else if (thing is Shrine) sod.boolValue = ((Shrine)thing).isInteracted;
-        else if (thing is Door) sod.boolValue = ((Door)thing).isOpen;
+        if (thing is Chest)
+        {
+            sod.stringValue1 = ((Chest)thing).contents;
+            sod.boolValue = ((Chest)thing).isOpened;
+        }
+        else if (thing is Box)
+        {
+            sod.stringValue1 = ((Box)thing).contents;
+        }
+        else if (thing is Tree)
+        {
+            sod.stringValue1 = ((Tree)thing).contents;
+            sod.integerValue1 = ((Tree)thing).durability;
+        }
+        else if (thing is Sign)
+        {
+            sod.stringValue1 = ((Sign)thing).title;
+            sod.stringValue2 = ((Sign)thing).message;
+        }
+        else if (thing is Trap)
+        {
+            sod.floatValue1 = ((Trap)thing).delay;
+        }
+        else if (thing is StageEvent)
+        {
+            sod.stringValue1 = ((StageEvent)thing).message;
+        }
+        else if (thing is NPC)
+        {
+            sod.boolValue = ((NPC)thing).isInteracted;
+        }
+        else if (thing is Shrine)
+        {
+            sod.boolValue = ((Shrine)thing).isInteracted;
+        }
+        else if (thing is Door)
+        {
+            sod.boolValue = ((Door)thing).isOpen;
+        }
         return sod;
     }
 }

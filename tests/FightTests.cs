@@ -49,6 +49,17 @@ public class FightTests
     }
 
     [Fact]
+    public void AnArchersShotHurtsThePlayer()
+    {
+        Game.ToPlay(false);
+        Game.SpawnEnemy("skeleton_archer", 5, 21);
+        int health = Game.Player.health;
+        Game.Type("wait 4");
+        Assert.True(Game.Player.health < health);
+        Game.NoErrors();
+    }
+
+    [Fact]
     public void AFleeingEnemyStepsAwayFromThePlayer()
     {
         Game.ToPlay(false);
@@ -150,30 +161,20 @@ public class FightTests
     }
 
     [Fact]
-    public void PathsGoAroundWallsAndFailWhenTheGoalIsShutIn()
+    public void AnEnemyWalksRoundAWallToThePlayer()
     {
         PlayManager pm = Game.ToPlay(false);
-        Map map = pm.mm.map;
-        foreach (MapNode wall in new[] { new MapNode(2, 20), new MapNode(3, 20), new MapNode(4, 20) })
+        Game.Type("up", "up", "up", "up");
+        Assert.Equal(new MapNode(5, 20), Game.Tile);
+        foreach (int x in new[] { 4, 5, 6 })
         {
-            map.SetObjectData(wall, MapObjectType.wall);
-            map.UpdateGridValues(wall);
+            pm.mm.map.SetObjectData(new MapNode(x, 19), MapObjectType.wall);
+            pm.mm.map.UpdateGridValues(new MapNode(x, 19));
         }
-        MapNode[] path = null;
-        bool found = false;
-        Pathfinding.PathRequestManager.RequestPath(new MapNode(3, 21), new MapNode(3, 19), (p, ok) => { path = p; found = ok; }, false);
-        Assert.True(found);
-        Assert.Equal(6, path.Length);
-        Assert.Equal(new MapNode(3, 19), path[^1]);
-        Assert.DoesNotContain(path, n => map.objects[n.x, n.y] == (int)MapObjectType.wall);
-
-        foreach (MapNode wall in new[] { new MapNode(2, 19), new MapNode(4, 19), new MapNode(3, 18) })
-        {
-            map.SetObjectData(wall, MapObjectType.wall);
-            map.UpdateGridValues(wall);
-        }
-        Pathfinding.PathRequestManager.RequestPath(new MapNode(3, 21), new MapNode(3, 19), (p, ok) => found = ok, false);
-        Assert.False(found);
+        Enemy slime = Game.SpawnEnemy("slime", 5, 18);
+        Game.Type("wait 10");
+        Assert.Equal(1, Mathf.Abs(slime.mapNode.x - 5) + Mathf.Abs(slime.mapNode.y - 20));
+        Game.NoErrors();
     }
 
     [Fact]

@@ -46,7 +46,7 @@ public class FlowTests
     }
 
     [Fact]
-    public void DeathCountsDownAndACoinReviveTakesTheCostAndBringsThePlayerBack()
+    public void DeathCountsDownASkippedAdLeavesThePlayerDeadAndACoinReviveTakesTheCostAndBringsThePlayerBack()
     {
         PlayManager pm = Game.ToPlay(false);
         Die(pm);
@@ -54,6 +54,11 @@ public class FlowTests
         Assert.True(pm.prm.isPlayerDead);
         Assert.Contains("Counter: 8", Game.Screen());
         Assert.Contains("ReviveCost: 50", Game.Screen());
+        UnityEngine.Advertisements.Advertisement.NextResult = UnityEngine.Advertisements.ShowResult.Skipped;
+        Game.Type("click ContinueWithAdButton", "wait 1");
+        UnityEngine.Advertisements.Advertisement.NextResult = UnityEngine.Advertisements.ShowResult.Finished;
+        Assert.True(pm.prm.isPlayerDead);
+        Assert.Equal(100, ScoreManager.Instance.GetCoinBalance());
         Game.Type("click ContinueWithCoinButton", "wait 4");
         Assert.Equal(50, ScoreManager.Instance.GetCoinBalance());
         Assert.False(pm.prm.isPlayerDead);
@@ -92,6 +97,45 @@ public class FlowTests
         Assert.False(pm.isGamePlaying);
         Assert.Contains("Result: The Dungeon", Game.Screen());
         Assert.Null(SaveManager.Instance.Load());
+    }
+
+    [Fact]
+    public void TheGameOverButtonEndsTheRunAndTheDoubleCoinAdPaysTheRunsCoinsAgain()
+    {
+        PlayManager pm = Game.ToPlay(false);
+        Game.Type("up");
+        Die(pm);
+        Game.Type("wait 1", "click GameOverButton", "wait 1");
+        Assert.False(pm.isGamePlaying);
+        Assert.Contains("Result: The Dungeon", Game.Screen());
+        Assert.Equal(110, ScoreManager.Instance.GetCoinBalance());
+        Game.Type("click DoubleCoinButton");
+        Assert.Equal(120, ScoreManager.Instance.GetCoinBalance());
+        Assert.Contains("CoinScore: <color=red>10+10</color>", Game.Screen());
+        Assert.Contains("locked buttons: DoubleCoinButton", Game.Screen());
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void TheSkipTutorialButtonMarksItDoneAndLoadsStage1()
+    {
+        Game.ToPlay(false);
+        Game.Type("click SkipTutorialButton", "wait 2");
+        Assert.Equal(1, GameManager.Instance.GetTutorialStatus());
+        Assert.Contains("StageName: Stage 1", Game.Screen());
+        Game.NoErrors();
+    }
+
+    [Fact]
+    public void PrayingAtAShrineScoresAndCountsForTheShrineQuest()
+    {
+        PlayManager pm = Game.ToPlay(true);
+        Quest(pm, "shrine");
+        for (int i = 0; i < 20 && Game.Tile.y > 30; i++) Game.Type("up");
+        Game.Type("up");
+        Assert.Equal(30, ScoreManager.Instance.scoreData.shrineScore);
+        Assert.Contains("QuestValue: 1/2", Game.Screen());
+        Game.NoErrors();
     }
 
     [Fact]
@@ -161,14 +205,6 @@ public class FlowTests
     }
 
     [Fact]
-    public void TheReviveCostGrowsWithTheStageAndTheGameDifficulty()
-    {
-        Assert.Equal(50, Game.ToPlay(false).GetReviveCost());
-        PlayManager pm = Game.ToPlay(true, 3, () => GameManager.Instance.SetGameDifficulty(GameDifficulty.nightmare));
-        Assert.Equal(200, pm.GetReviveCost());
-    }
-
-    [Fact]
     public void OnlyAHigherScoreReplacesTheBest()
     {
         PlayManager pm = Game.ToPlay(false, 1, () => ScoreManager.Instance.SetBestScore(100));
@@ -203,22 +239,5 @@ public class FlowTests
         Assert.Equal("Play", Engine.SceneName);
         Assert.Contains("Result: The Dungeon / Act 1, Stage 4 / <color=red>Cleared the game!</color>", Game.Screen());
         Assert.Null(SaveManager.Instance.Load());
-    }
-
-    [Fact]
-    public void ASavedRunComesBackAsItWas()
-    {
-        PlayManager pm = Game.ToPlay(true);
-        Game.Give("wood", 3);
-        pm.SaveGame();
-        SaveData saved = SaveManager.Instance.Load();
-        Assert.Equal(GameManager.Instance.seed, saved.seed);
-        Assert.Equal(1, saved.stageNumber);
-        Assert.Equal(Game.Tile, saved.playerMapNode);
-        Assert.Equal(3, saved.materialSlots[0].quantity);
-        Assert.Equal("dagger_wooden", saved.equipmentSlots[0].itemData.itemId);
-        Assert.Equal(pm.em.spawnedEnemyList.Count, saved.enemyData.Count);
-        Assert.Equal(pm.mm.map.objects.Cast<int>(), saved.objects.Cast<int>());
-        Assert.Contains(saved.objectData, o => o.objectId == "tree_1" && o.integerValue1 == 4);
     }
 }

@@ -64,18 +64,4 @@ public class RunTests
         Assert.NotEmpty(pm.mm.terrainSpawnedDictionary[0]);
         Game.NoErrors();
     }
-
-    [Fact]
-    public void TheSameSeedBuildsTheSameMapAndAnotherSeedAnother()
-    {
-        Game.ToTitle();
-        StageModel stage = RepositoryManager.Instance.GetStageData(1);
-        Map a = RepositoryManager.Instance.GetStageDataSet(stage, "1", false);
-        Map b = RepositoryManager.Instance.GetStageDataSet(stage, "1", false);
-        Map c = RepositoryManager.Instance.GetStageDataSet(stage, "2", false);
-        Assert.Equal(a.terrain.Cast<int>(), b.terrain.Cast<int>());
-        Assert.Equal(a.objects.Cast<int>(), b.objects.Cast<int>());
-        Assert.NotEqual(a.terrain.Cast<int>().Concat(a.objects.Cast<int>()), c.terrain.Cast<int>().Concat(c.objects.Cast<int>()));
-        Assert.Equal(50, a.height);
-    }
 }

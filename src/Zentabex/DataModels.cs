@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using UnityEngine;
 
 namespace Zentabex
 {
@@ -72,10 +74,10 @@ namespace Zentabex
     {
         public string themeName;
         public float lacunarity;
-        public UnityEngine.Color themeColor;
-        public System.Collections.Generic.List<BlockInfo> block;
+        public Color themeColor;
+        public List<BlockInfo> block;
 
-        public ThemeInfo(string themeName, float lacunarity, UnityEngine.Color themeColor, System.Collections.Generic.List<BlockInfo> block)
+        public ThemeInfo(string themeName, float lacunarity, Color themeColor, List<BlockInfo> block)
         {
             this.themeName = themeName;
             this.lacunarity = lacunarity;
@@ -87,9 +89,9 @@ namespace Zentabex
     public class Translate
     {
         public string key;
-        public System.Collections.Generic.Dictionary<string, string> translation;
+        public Dictionary<string, string> translation;
 
-        public Translate(string key, System.Collections.Generic.Dictionary<string, string> translation)
+        public Translate(string key, Dictionary<string, string> translation)
         {
             this.key = key;
             this.translation = translation;

@@ -117,9 +117,16 @@ namespace Zentabex
 
         void LoadItems(SQLiteDB db)
         {
-            itemDictionary.Clear(); weaponDictionary.Clear(); toolDictionary.Clear(); armorDictionary.Clear();
-            shieldDictionary.Clear(); helmetDictionary.Clear(); potionDictionary.Clear(); bombDictionary.Clear();
-            materialDictionary.Clear(); itemValueDictionary.Clear();
+            itemDictionary.Clear();
+            weaponDictionary.Clear();
+            toolDictionary.Clear();
+            armorDictionary.Clear();
+            shieldDictionary.Clear();
+            helmetDictionary.Clear();
+            potionDictionary.Clear();
+            bombDictionary.Clear();
+            materialDictionary.Clear();
+            itemValueDictionary.Clear();
 
             SQLiteQuery qr = new SQLiteQuery(db, "select * from item order by ord");
             while (qr.Step())
@@ -151,31 +158,45 @@ namespace Zentabex
                 }
                 else if (type == ItemType.tool)
                 {
-                    item = toolDictionary[id] = new ToolModel(type, quality, order, id, name, desc, image, quantity, value, minDifficulty, maxDifficulty, price, maxLevel, (ToolType)Enum.Parse(typeof(ToolType), subType));
+                    ToolModel tool = new ToolModel(type, quality, order, id, name, desc, image, quantity, value, minDifficulty, maxDifficulty, price, maxLevel, (ToolType)Enum.Parse(typeof(ToolType), subType));
+                    toolDictionary.Add(id, tool);
+                    item = tool;
                 }
                 else if (type == ItemType.armor)
                 {
-                    item = armorDictionary[id] = new ArmorModel(type, quality, order, id, name, desc, image, 0, quantity, value, minDifficulty, maxDifficulty, price, maxLevel);
+                    ArmorModel armor = new ArmorModel(type, quality, order, id, name, desc, image, 0, quantity, value, minDifficulty, maxDifficulty, price, maxLevel);
+                    armorDictionary.Add(id, armor);
+                    item = armor;
                 }
                 else if (type == ItemType.shield)
                 {
-                    item = shieldDictionary[id] = new ShieldModel(type, quality, order, id, name, desc, image, quantity, value, minDifficulty, maxDifficulty, price, maxLevel);
+                    ShieldModel shield = new ShieldModel(type, quality, order, id, name, desc, image, quantity, value, minDifficulty, maxDifficulty, price, maxLevel);
+                    shieldDictionary.Add(id, shield);
+                    item = shield;
                 }
                 else if (type == ItemType.helmet)
                 {
-                    item = helmetDictionary[id] = new HelmetModel(type, quality, order, id, name, desc, image, quantity, value, minDifficulty, maxDifficulty, price, maxLevel);
+                    HelmetModel helmet = new HelmetModel(type, quality, order, id, name, desc, image, quantity, value, minDifficulty, maxDifficulty, price, maxLevel);
+                    helmetDictionary.Add(id, helmet);
+                    item = helmet;
                 }
                 else if (type == ItemType.potion)
                 {
-                    item = potionDictionary[id] = new PotionModel(type, quality, order, id, name, desc, image, quantity, value, minDifficulty, maxDifficulty, price, maxLevel, (PotionType)Enum.Parse(typeof(PotionType), subType));
+                    PotionModel potion = new PotionModel(type, quality, order, id, name, desc, image, quantity, value, minDifficulty, maxDifficulty, price, maxLevel, (PotionType)Enum.Parse(typeof(PotionType), subType));
+                    potionDictionary.Add(id, potion);
+                    item = potion;
                 }
                 else if (type == ItemType.bomb)
                 {
-                    item = bombDictionary[id] = new BombModel(type, quality, order, id, name, desc, image, quantity, value, minDifficulty, maxDifficulty, price, maxLevel);
+                    BombModel bomb = new BombModel(type, quality, order, id, name, desc, image, quantity, value, minDifficulty, maxDifficulty, price, maxLevel);
+                    bombDictionary.Add(id, bomb);
+                    item = bomb;
                 }
                 else if (type == ItemType.material)
                 {
-                    item = materialDictionary[id] = new MaterialModel(type, quality, order, id, name, desc, image, quantity, value, minDifficulty, maxDifficulty, price, maxLevel, (MaterialType)Enum.Parse(typeof(MaterialType), subType));
+                    MaterialModel material = new MaterialModel(type, quality, order, id, name, desc, image, quantity, value, minDifficulty, maxDifficulty, price, maxLevel, (MaterialType)Enum.Parse(typeof(MaterialType), subType));
+                    materialDictionary.Add(id, material);
+                    item = material;
                 }
                 else
                 {
@@ -359,9 +380,15 @@ namespace Zentabex
         /// </summary>
         void LoadPrefabs()
         {
-            enemyPrefabDictionary.Clear(); fieldObjectDictionary.Clear(); fieldCharacterDictionary.Clear();
-            equipWeaponDictionary.Clear(); equipToolDictionary.Clear(); equipArmorDictionary.Clear();
-            equipShieldDictionary.Clear(); equipHelmetDictionary.Clear(); themeBlockDictionary.Clear();
+            enemyPrefabDictionary.Clear();
+            fieldObjectDictionary.Clear();
+            fieldCharacterDictionary.Clear();
+            equipWeaponDictionary.Clear();
+            equipToolDictionary.Clear();
+            equipArmorDictionary.Clear();
+            equipShieldDictionary.Clear();
+            equipHelmetDictionary.Clear();
+            themeBlockDictionary.Clear();
 
             foreach (EnemyModel enemyData in enemyDictionary.Values)
             {
@@ -380,11 +407,27 @@ namespace Zentabex
                 fieldItem.itemName = item.itemName;
                 fieldItem.itemDesc = item.itemDesc;
                 fieldObjectDictionary.Add(item.itemId, prefab);
-                Dictionary<string, GameObject> equip = item.itemType == ItemType.weapon ? equipWeaponDictionary
-                    : item.itemType == ItemType.tool ? equipToolDictionary
-                    : item.itemType == ItemType.armor ? equipArmorDictionary
-                    : item.itemType == ItemType.shield ? equipShieldDictionary
-                    : item.itemType == ItemType.helmet ? equipHelmetDictionary : null;
+                Dictionary<string, GameObject> equip = null;
+                if (item.itemType == ItemType.weapon)
+                {
+                    equip = equipWeaponDictionary;
+                }
+                else if (item.itemType == ItemType.tool)
+                {
+                    equip = equipToolDictionary;
+                }
+                else if (item.itemType == ItemType.armor)
+                {
+                    equip = equipArmorDictionary;
+                }
+                else if (item.itemType == ItemType.shield)
+                {
+                    equip = equipShieldDictionary;
+                }
+                else if (item.itemType == ItemType.helmet)
+                {
+                    equip = equipHelmetDictionary;
+                }
                 if (equip != null)
                 {
                     equip.Add(item.itemId, Resources.Load<GameObject>("Equipments/" + item.itemId));
