@@ -96,6 +96,9 @@ public class PlayManager : MonoBehaviour
             QuestManager.Instance.questId = null;
             mm.SpawnObjects(carried);
             QuestManager.Instance.questId = carried.questId;
+            // The map was first drawn round the stage's start; the sectors round the saved tile
+            // are drawn and their enemies woken.
+            mm.RenderTerrains(startNode.y, currentStageData);
         }
         else
         {

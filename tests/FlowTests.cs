@@ -189,9 +189,14 @@ public class FlowTests
         int score = ScoreManager.Instance.GetScore();
         Game.Type("click PauseButton", "click GiveUpButton", "wait 1");
         Assert.Equal("Main", Engine.SceneName);
+        SaveData save = SaveManager.Instance.Load();
+        Assert.Equal(tile, save.playerMapNode);
+        save.playerMapNode = new MapNode(5, 4);
+        SaveManager.Instance.Save(save);
         Game.Type("click TapToPlayButton", "wait 1");
         PlayManager again = Game.Pm;
-        Assert.Equal(tile, Game.Tile);
+        Assert.Equal(new MapNode(5, 4), Game.Tile);
+        Assert.True(again.mm.enemySectorList[0].gameObject.activeSelf);
         Assert.Equal("dagger_wooden", again.prm.weaponSlot.itemId);
         Assert.Equal("axe_stone", again.prm.toolSlot.itemId);
         Assert.Contains("EquipmentSlotItem_0: [item_dagger_wooden]", Game.Screen());
@@ -200,7 +205,8 @@ public class FlowTests
         Assert.True(again.om.GetObjectsFromDic(new MapNode(9, 34))[0].GetComponent<Chest>().isOpened);
         Door gate = again.om.GetObjectsFromDic(new MapNode(4, 3)).Single().GetComponent<Door>();
         Assert.True(gate.isOpen);
-        Assert.Equal((int)MapObjectType.standable, again.mm.map.objects[5, 3]);
+        Game.Type("up");
+        Assert.Equal(new MapNode(5, 3), Game.Tile);
         Game.NoErrors();
     }
 
