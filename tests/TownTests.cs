@@ -39,7 +39,7 @@ public class TownTests
     }
 
     [Fact]
-    public void TheBlacksmithTakesCoinsToRepairOrOffersCoinsWhenShort()
+    public void TheBlacksmithTakesCoinsToRepairOrOffersCoinsForAnAdWhenShort()
     {
         PlayManager pm = ToTown();
         WalkUpTo(5);
@@ -57,6 +57,8 @@ public class TownTests
         Game.Type("left");
         Assert.Equal(1, pm.prm.weaponSlot.durability);
         Assert.True(pm.pum.adAndCoinButton.gameObject.activeInHierarchy);
+        Game.Type("click AdAndCoinButton");
+        Assert.Equal(100, ScoreManager.Instance.GetCoinBalance());
         Game.NoErrors();
     }
 
