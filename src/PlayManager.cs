@@ -355,6 +355,10 @@ public class PlayManager : MonoBehaviour
             sod.stringValue1 = ((Tree)thing).contents;
             sod.integerValue1 = ((Tree)thing).durability;
         }
+        else if (thing is Rock)
+        {
+            sod.integerValue1 = ((Rock)thing).durability;
+        }
         else if (thing is Sign)
         {
             sod.stringValue1 = ((Sign)thing).title;

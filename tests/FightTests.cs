@@ -97,7 +97,7 @@ public class FightTests
         Assert.Null(pm.om.GetObjectsFromDic(new MapNode(5, 22)).FirstOrDefault(o => o != null && o.GetComponent<Box>() != null));
         Assert.True(slime.health < slime.startingHealth);
         Assert.Equal(behindWall.startingHealth, behindWall.health);
-        Assert.DoesNotContain(pm.om.GetObjectsFromDic(new MapNode(5, 23)).Concat(pm.om.GetObjectsFromDic(new MapNode(4, 24))), o => o.GetComponent<Zentabex.Tree>() != null);
+        Assert.DoesNotContain(pm.om.GetObjectsFromDic(new MapNode(5, 23)).Concat(pm.om.GetObjectsFromDic(new MapNode(4, 24))), o => o.GetComponent<GatherableThing>() != null);
         Assert.Empty(Object.FindObjectsOfType<Bomb>());
         Assert.Contains("[sound] bomb_fire", Game.Log);
         Game.NoErrors();

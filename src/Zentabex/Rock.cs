@@ -3,7 +3,7 @@ namespace Zentabex
     /// <summary>
     /// Mined with tool hits like a tree; a worn-out rock drops from the stage's rock table.
     /// </summary>
-    public class Rock : Tree
+    public class Rock : GatherableThing
     {
         protected override string RollDrop()
         {
