@@ -104,7 +104,7 @@ public class FightTests
     }
 
     [Fact]
-    public void ASpikeTrapHurtsThePlayerStandingOnItALauncherShootsDownItsLineAndAChopMachineSwingsAtItsSide()
+    public void ASpikeTrapHurtsThePlayerStandingOnItALauncherShootsDownItsLineAndAChopMachineBlocksItsTileAndSwingsAtItsSide()
     {
         PlayManager pm = Game.ToPlay(false);
         for (int i = 0; i < 20 && Game.Tile.y > 13; i++) Game.Type("up");
@@ -122,7 +122,7 @@ public class FightTests
         Game.NoErrors();
 
         Game.ToPlay(true);
-        Game.Type("down", "down", "right", "right");
+        Game.Type("down", "down", "right", "right", "right");
         Assert.Equal(new MapNode(7, 46), Game.Tile);
         health = Game.Player.health;
         Game.Type("wait 2");

@@ -135,9 +135,9 @@ namespace Zentabex
         public void SetStandable(bool value)
         {
             if (value)
-                pm.mm.map.SetObjectData(mapNode, MapObjectType.unstandable);
-            else
                 pm.mm.map.SetObjectData(mapNode, MapObjectType.standable);
+            else
+                pm.mm.map.SetObjectData(mapNode, MapObjectType.unstandable);
 
             // Grid values are recomputed for this tile after every object-data write.
             pm.mm.map.UpdateGridValues(mapNode);
