@@ -74,7 +74,8 @@ public static partial class Prefabs
         player.heads = new[] { Build.Obj("head", player.body).transform };
         player.defaultHelmet = Build.Prefab("default_helmet").transform;
         CapacityHUD capacity = Build.Add<CapacityHUD>("CapacityHUD", go.transform);
-        capacity.capacityText = Build.Text("CapacityText", capacity.transform);
+        capacity.container = Build.Obj("CapacityContainer", capacity.transform).transform;
+        capacity.capacityText = Build.Text("CapacityText", capacity.container);
         player.capacityHUD = capacity;
         go.AddComponent<Tombstone>().tombstoneSound = "tombstone";
         player.animator.events.Add(new UnityEngine.AnimationEvent { trigger = "fall", time = 1f, functionName = "PlayTobmstoneSound" });

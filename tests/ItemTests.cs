@@ -21,13 +21,17 @@ public class ItemTests
     }
 
     [Fact]
-    public void SteppingOnAWeaponEquipsItAndLeavesTheOldOneOnTheTile()
+    public void SteppingOnAWeaponEquipsItLeavesTheOldOneOnTheTileAndShowsShotsOnlyForARangedOne()
     {
         PlayManager pm = Game.ToPlay(false);
-        pm.om.SpawnObject(new MapNode(4, 24), MapObjectType.item, new SYNONEX.ObjectProperty { objectId = "sword_iron" }, -1, 1, false);
+        pm.om.SpawnObject(new MapNode(4, 24), MapObjectType.item, new SYNONEX.ObjectProperty { objectId = "crossbow_iron" }, -1, 1, false);
         Game.Type("left", "wait 0.5");
-        Assert.Equal("sword_iron", pm.prm.weaponSlot.itemId);
+        Assert.Equal("crossbow_iron", pm.prm.weaponSlot.itemId);
+        Assert.Contains("CapacityText: 2/2", Game.Screen());
         Assert.Contains(ItemsAt(4, 24), i => i.itemId == "dagger_wooden");
+        Game.Type("right", "left", "wait 0.5");
+        Assert.Equal("dagger_wooden", pm.prm.weaponSlot.itemId);
+        Assert.DoesNotContain("CapacityText", Game.Screen());
         Game.NoErrors();
     }
 
