@@ -95,7 +95,6 @@ namespace Zentabex
 
         void LoadColors(SQLiteDB db)
         {
-            colorDictionary.Clear();
             SQLiteQuery qr = new SQLiteQuery(db, "select * from color");
             while (qr.Step())
             {
@@ -117,17 +116,6 @@ namespace Zentabex
 
         void LoadItems(SQLiteDB db)
         {
-            itemDictionary.Clear();
-            weaponDictionary.Clear();
-            toolDictionary.Clear();
-            armorDictionary.Clear();
-            shieldDictionary.Clear();
-            helmetDictionary.Clear();
-            potionDictionary.Clear();
-            bombDictionary.Clear();
-            materialDictionary.Clear();
-            itemValueDictionary.Clear();
-
             SQLiteQuery qr = new SQLiteQuery(db, "select * from item order by ord");
             while (qr.Step())
             {
@@ -262,7 +250,6 @@ namespace Zentabex
 
         void LoadEnemies(SQLiteDB db)
         {
-            enemyDictionary.Clear();
             SQLiteQuery qr = new SQLiteQuery(db, "select * from enemy order by ord");
             List<EnemyModel> enemies = new List<EnemyModel>();
             while (qr.Step())
@@ -287,8 +274,6 @@ namespace Zentabex
 
         void LoadStages(SQLiteDB db)
         {
-            stageDictionary.Clear();
-            stageList.Clear();
             SQLiteQuery qr = new SQLiteQuery(db, "select * from stage order by stageNumber");
             while (qr.Step())
             {
@@ -319,7 +304,6 @@ namespace Zentabex
 
         void LoadThemes(SQLiteDB db)
         {
-            themeDictionary.Clear();
             SQLiteQuery qr = new SQLiteQuery(db, "select * from theme");
             List<ThemeInfo> themes = new List<ThemeInfo>();
             while (qr.Step())
@@ -343,8 +327,6 @@ namespace Zentabex
 
         void LoadCharacters(SQLiteDB db)
         {
-            characterDictionary.Clear();
-            characterList.Clear();
             SQLiteQuery qr = new SQLiteQuery(db, "select * from character");
             while (qr.Step())
             {
@@ -358,7 +340,6 @@ namespace Zentabex
 
         void LoadThings(SQLiteDB db)
         {
-            thingDictionary.Clear();
             SQLiteQuery qr = new SQLiteQuery(db, "select * from thing");
             List<ThingModel> things = new List<ThingModel>();
             while (qr.Step())
@@ -380,16 +361,6 @@ namespace Zentabex
         /// </summary>
         void LoadPrefabs()
         {
-            enemyPrefabDictionary.Clear();
-            fieldObjectDictionary.Clear();
-            fieldCharacterDictionary.Clear();
-            equipWeaponDictionary.Clear();
-            equipToolDictionary.Clear();
-            equipArmorDictionary.Clear();
-            equipShieldDictionary.Clear();
-            equipHelmetDictionary.Clear();
-            themeBlockDictionary.Clear();
-
             foreach (EnemyModel enemyData in enemyDictionary.Values)
             {
                 GameObject prefab = Resources.Load<GameObject>("Enemies/" + enemyData.enemyId);
