@@ -350,14 +350,13 @@ public class PlayManager : MonoBehaviour
         {
             sod.stringValue1 = ((Box)thing).contents;
         }
-        else if (thing is Tree)
+        else if (thing is GatherableThing)
         {
-            sod.stringValue1 = ((Tree)thing).contents;
-            sod.integerValue1 = ((Tree)thing).durability;
-        }
-        else if (thing is Rock)
-        {
-            sod.integerValue1 = ((Rock)thing).durability;
+            sod.integerValue1 = ((GatherableThing)thing).durability;
+            if (thing is Tree)
+            {
+                sod.stringValue1 = ((Tree)thing).contents;
+            }
         }
         else if (thing is Sign)
         {
