@@ -187,9 +187,10 @@ public class MapManager : MonoBehaviour
 
             // Next(0, 3) yields 0 to 2 coins per sector, because the upper bound is exclusive.
             int spawnCount = prng.Next(0, 3);
+            spawnCount = Mathf.Min(spawnCount, CountFreeGroundTiles(j, stageData.mapWidth));
 
-            // The counter only advances on a successful placement. A sector with no free ground
-            // tile would loop forever.
+            // The counter only advances on a successful placement, so the count is capped at the
+            // sector's free ground tiles.
             for (int i=0; i<spawnCount; ){
                 // Sector 0 and the last two sectors never receive coins. The spawn count is still
                 // drawn from prng for them, so the random sequence stays aligned across sectors.
@@ -230,6 +231,7 @@ public class MapManager : MonoBehaviour
             // The upper bound is exclusive, so (1,2) always yields exactly one item and (1,1)
             // returns 1.
             int spawnCount = prng.Next(minNumber, maxNumber);
+            spawnCount = Mathf.Min(spawnCount, CountFreeGroundTiles(j, stageData.mapWidth));
 
             for (int i = 0; i < spawnCount; )
             {
@@ -266,6 +268,7 @@ public class MapManager : MonoBehaviour
         {
             // Between 0 and 3 boxes are placed per eligible sector.
             int spawnCount = prng.Next(0, 4);
+            spawnCount = Mathf.Min(spawnCount, CountFreeGroundTiles(j, stageData.mapWidth));
             for (int i = 0; i < spawnCount; )
             {
                 if (j == sectorCount - 1 || j == sectorCount - 2)
@@ -315,9 +318,10 @@ public class MapManager : MonoBehaviour
         for (int j = 0; j < sectorCount; j++)
         {
 
-            // Every eligible sector gets exactly enemyCount enemies. The retry loop needs that
-            // many free ground tiles to exist in the sector.
+            // Every eligible sector gets enemyCount enemies, or one on each free ground tile when
+            // it has fewer, since the retry loop only advances on a free tile.
             int spawnCount = stageData.enemyCount;
+            spawnCount = Mathf.Min(spawnCount, CountFreeGroundTiles(j, stageData.mapWidth));
 
 
 
@@ -353,6 +357,26 @@ public class MapManager : MonoBehaviour
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// Ground tiles (terrain below 9) with no object in the given sector, the most that a
+    /// placement loop can fill there.
+    /// </summary>
+    int CountFreeGroundTiles(int sector, int width)
+    {
+        int count = 0;
+        for (int y = sector * Map.sectorHeight; y < (sector + 1) * Map.sectorHeight; y++)
+        {
+            for (int x = 0; x < width; x++)
+            {
+                if (map.terrain[x, y] < 9 && map.objects[x, y] == (int)MapObjectType.none)
+                {
+                    count++;
+                }
+            }
+        }
+        return count;
     }
 
      void AddShrineToObjectsData(StageModel stageData, string seed)

@@ -63,5 +63,10 @@ public class RunTests
         Assert.True(boss.isActiveAndEnabled);
         Assert.NotEmpty(pm.mm.terrainSpawnedDictionary[0]);
         Game.NoErrors();
+
+        // More enemies than a 10 by 10 sector holds: each free ground tile gets one.
+        pm = Game.ToPlay(true, 1, () => RepositoryManager.Instance.stageDictionary[1].enemyCount = 101);
+        Assert.Contains(pm.em.spawnedEnemyList, e => e.mapNode.y >= 10 && e.mapNode.y < 20);
+        Game.NoErrors();
     }
 }
