@@ -40,6 +40,13 @@ public class RunTests
         Game.ToPlay(false);
         Game.Type("swipe up");
         Assert.Equal(new MapNode(5, 23), Game.Tile);
+        // A hold let go while the craft panel is open still ends.
+        Input.SetMouseButton(0, true, Vector3.zero);
+        Game.Type("wait 0.5", "click CraftButton");
+        Assert.True(Game.Pm.im.isHolding);
+        Input.SetMouseButton(0, false, Vector3.zero);
+        Game.Type("wait 0.1", "click CraftCloseButton");
+        Assert.False(Game.Pm.im.isHolding);
 
         Game.ToPlay(false, 1, () => PlayerPrefs.SetString("control", "dpad"));
         Game.Type("click ArrowRightButton");

@@ -155,9 +155,15 @@ namespace Zentabex
 
                 // This also skips the keyboard checks further down, so arrow keys and Space do
                 // nothing while the pointer is over a Button, the player is dead or the craft
-                // panel is open.
+                // panel is open. A release there still ends the touch, without an action.
                 if (IsUITouched() || pm.prm.isPlayerDead || pm.pum.isCraftPanelOpend)
                 {
+                    if (Input.GetMouseButtonUp(0))
+                    {
+                        pm.prm.player.animator.SetBool("holding", false);
+                        isHolding = false;
+                        isTouching = false;
+                    }
                     return;
                 }
                 if (Input.GetMouseButtonDown(0))
