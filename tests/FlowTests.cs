@@ -167,6 +167,7 @@ public class FlowTests
         Enemy slime = Game.SpawnEnemy("slime", 5, 20);
         Game.Type("click PauseButton", "wait 3");
         Assert.Equal(0f, Time.timeScale);
+        Assert.NotEqual(0, pm.pum.giveUpOnPauseButton.GetComponent<LanguageComponent>().target.fontSize);
         Assert.Equal(new MapNode(5, 20), slime.mapNode);
         Game.Type("click ResumeButton", "wait 3");
         Assert.Equal(1f, Time.timeScale);

@@ -13,9 +13,9 @@ namespace Zentabex
         public int preferredJapaneseSize = -1;
         void Awake()
         {
-            // The font size set in the editor is recorded once so that switching back from Korean
-            // or Japanese restores it.
-            defaultSize = target.fontSize;
+            // The font size set in the editor is recorded once, here or by an UpdateText that runs
+            // before this Awake, so that switching back from Korean or Japanese restores it.
+            if (defaultSize == 0) defaultSize = target.fontSize;
         }
 
         void Start()
@@ -25,6 +25,7 @@ namespace Zentabex
 
         public void UpdateText()
         {
+            if (defaultSize == 0) defaultSize = target.fontSize;
             target.font = LanguageManager.Instance.GetFont();
             target.text = LanguageManager.Instance.GetTranslate(key);
 
