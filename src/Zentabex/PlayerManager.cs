@@ -1228,10 +1228,12 @@ namespace Zentabex
                     }
                 }
 
-                // This assignment runs after every branch above, so any item that is not equipment
-                // is always reported as taken, even when its slot search failed and nothing was
-                // added.
-                canTakeItem = true;
+                // Hearts and coins need no slot, so they are always taken. The slot types above
+                // are taken only when a slot received them.
+                if (itemData.itemType == ItemType.heart || itemData.itemType == ItemType.coin)
+                {
+                    canTakeItem = true;
+                }
             }
 
             return canTakeItem;
