@@ -34,6 +34,14 @@ public class FightTests
         pm.em.EnemyKilled("Player");
         Game.Type("wait 4");
         Assert.Equal(4, ScoreManager.Instance.scoreData.comboScore);
+
+        // A combo's shake starting while a hit's shake runs leaves the camera where it was.
+        Vector3 rest = pm.cc.mainCamera.transform.localPosition;
+        Game.Player.TakeDamage(1, Direction.Down, false, "slime");
+        pm.em.EnemyKilled("Player");
+        pm.em.EnemyKilled("Player");
+        Game.Type("wait 1");
+        Assert.Equal(rest, pm.cc.mainCamera.transform.localPosition);
     }
 
     [Fact]

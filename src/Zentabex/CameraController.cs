@@ -18,6 +18,8 @@ namespace Zentabex
 
         private bool isCameraZooming = false;
         private Transform camTransform;
+        private int shakeCount = 0;
+        private Vector3 camOriginalPosition;
         public float smoothing = 5f;
         public bool clamp;
         public bool isCutScene; // focus won't work when its playing
@@ -161,11 +163,12 @@ namespace Zentabex
 
         /// <summary>
         /// Moves camTransform's local position, not this rig, so the shake adds on top of the
-        /// follow in FixedUpdate and ends at its starting offset.
+        /// follow in FixedUpdate and ends at its starting offset. A shake that starts while another
+        /// runs keeps the offset the first one recorded.
         /// </summary>
         private IEnumerator ShakeCo(float shakeAmount, float duration)
         {
-            Vector3 camOriginalPosition = camTransform.localPosition;
+            if (shakeCount++ == 0) camOriginalPosition = camTransform.localPosition;
             float percent = 0;
 
             while (percent < 1)
@@ -175,6 +178,7 @@ namespace Zentabex
                 yield return null;
             }
             camTransform.localPosition = camOriginalPosition;
+            shakeCount--;
         }
 
         public void ContinueGame()
