@@ -39,6 +39,13 @@ public class ItemTests
     public void SelectingASlotShowsItsInfoAndTheLockAndJunkButtonsWork()
     {
         PlayManager pm = Game.ToPlay(false);
+        // A swing wears the weapon in equipment slot 0; material slot 0's info stays.
+        Game.Give("wood");
+        Game.Type("click MaterialSlot_0");
+        Game.Hold(Game.SpawnEnemy("slime", 4, 24));
+        Game.Type("left");
+        Assert.Contains("PlayManager.infoType: Material", Game.Screen());
+
         Game.Type("click EquipmentSlot_1");
         Assert.True(pm.pum.infoPanel.activeSelf);
         Assert.Contains("InfoTitle: Stone axe", Game.Screen());

@@ -356,7 +356,7 @@ namespace Zentabex
             equipSlots[slotIndex].UpdateDurabilitySlider();
             if (isInfoPanelActive)
             {
-                if(slotIndex == lastSelectSlotIndex)
+                if(slotIndex == lastSelectSlotIndex && lastSelectSlotType == SlotType.EquipmentSlot)
                 {
                     UpdateInfoPanel(pm.prm.equipmentSlots[slotIndex].itemData, slotIndex);
                 }
