@@ -280,10 +280,11 @@ namespace Zentabex
             {
                 foreach(Enemy e in spawnedEnemyList)
                 {
-                    // The null entry is only logged. The next line still reads e.mapNode on it.
+                    // A null entry is logged and skipped.
                     if(e == null)
                     {
                         Debug.Log("enemy in enemylist is null!!!!?????");
+                        continue;
                     }
                     if ((g.x == e.mapNode.x) && (g.y == e.mapNode.y))
                     {
@@ -328,6 +329,7 @@ namespace Zentabex
                     if (e == null)
                     {
                         Debug.Log("enemy in enemylist is null!!!!?????");
+                        continue;
                     }
                     if ((g.x == e.mapNode.x) && (g.y == e.mapNode.y))
                     {
