@@ -293,7 +293,7 @@ namespace Zentabex {
             bytes = www.bytes;
             // If no bytes arrive, nothing is written and any older file stays. FileMode.Create
             // truncates an existing file before writing.
-            if (bytes != null) {
+            if (bytes != null && bytes.Length > 0) {
                 using (FileStream fs = new FileStream(toFileName, FileMode.Create, FileAccess.Write)) {
                     fs.Write(bytes, 0, bytes.Length);
                     Debug.Log("Copy is complete : " + databaseFile);
@@ -303,10 +303,10 @@ namespace Zentabex {
 
         //열다
         private void OpenDB(string databaseFile) {
-            // On Android the file is opened in persistentDataPath, on every other platform in
-            // Application.dataPath.
+            // On Android and iOS the file is opened in persistentDataPath, where CopyDB puts it, on
+            // every other platform in Application.dataPath.
             string toFileName = string.Empty;
-            if (Application.platform == RuntimePlatform.Android) {
+            if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer) {
                 toFileName = Application.persistentDataPath + "/" + databaseFile; //폴더는 persistent폴더
             } else {
                 toFileName = Application.dataPath + "/" + databaseFile;
@@ -455,11 +455,12 @@ namespace Zentabex {
         }
 
         /// <summary>
-        /// Android reads from persistentDataPath, every other platform from Application.dataPath.
+        /// Android and iOS read from persistentDataPath, every other platform from
+        /// Application.dataPath, as CopyDB places the file.
         /// </summary>
         public static string GetConStr(string databaseFile) {
             string toFileName = string.Empty;
-            if (Application.platform == RuntimePlatform.Android) {
+            if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer) {
                 toFileName = "URI=file:" + Application.persistentDataPath + "/" + databaseFile; //폴더는 persistent폴더
             } else {
                 toFileName = "URI=file:" + Application.dataPath + "/" + databaseFile;
