@@ -70,7 +70,8 @@ namespace Zentabex
             db.Open(filePath);
 
             // Assumes a player row with key 'coin' already exists; an update never inserts one.
-            // The in-memory coin field is not reset here.
+            // The in-memory coin is reset too, so the next add starts from 0.
+            coin = 0;
             string sql = "update player set intValue = 0 where key='coin'";
             SQLiteQuery qr = new SQLiteQuery(db, sql);
             qr.Step();
