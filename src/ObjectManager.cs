@@ -497,8 +497,8 @@ public class ObjectManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Same as the enemy version in the horizontal branch. In the left branch the vertical result
-    /// is swapped: larger y gives Up here.
+    /// Same as the enemy version: along the dominant axis, ties go vertical, and a target whose y
+    /// is larger than the origin's gets Down.
     /// </summary>
     private Direction GetDamageDirectionFromOrigin(MapNode target, MapNode origin)
     {
@@ -514,11 +514,11 @@ public class ObjectManager : MonoBehaviour
             {
                 if (target.y > origin.y)
                 {
-                    return Direction.Up;
+                    return Direction.Down;
                 }
                 else
                 {
-                    return Direction.Down;
+                    return Direction.Up;
                 }
             }
         }
