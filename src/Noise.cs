@@ -58,13 +58,13 @@ public static class Noise
                     frequency *= lacunarity;
                 }
 
-                // Because of the else, a value that sets a new maximum is never checked against
-                // the minimum. The first sample only ever becomes the maximum.
+                // Every value is checked against both, so the first sample sets the minimum as
+                // well as the maximum.
                 if (noiseHeight > maxNoiseHeight)
                 {
                     maxNoiseHeight = noiseHeight;
                 }
-                else if (noiseHeight < minNoiseHeight)
+                if (noiseHeight < minNoiseHeight)
                 {
                     minNoiseHeight = noiseHeight;
                 }
