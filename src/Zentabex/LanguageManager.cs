@@ -75,6 +75,8 @@ namespace Zentabex {
                 Translate translate = new Translate(key, translation);
                 translateList.Add(translate);
             }
+            qr.Release();
+            db.Close();
 
             // Dictionary.Add throws on a repeated key, so the translate table must not hold
             // duplicate keys.

@@ -77,6 +77,8 @@ namespace Zentabex
                 // questId must be unique in the quest table, or Add throws on the second row.
                 questGoal.Add(qr.GetString("questId"), qr.GetInteger("value"));
             }
+            qr.Release();
+            db.Close();
         }
 
         public void AddQuestValue(string questId)
