@@ -56,10 +56,10 @@ namespace Zentabex
         {
             if (!Social.localUser.authenticated)
             {
-                // The result of the callback is discarded, so bLogin is not updated here;
-                // LoginCallBackGPGS has to be called separately.
+                // The result goes to LoginCallBackGPGS, which records it in bLogin.
                 Social.localUser.Authenticate((bool success) =>
                 {
+                    LoginCallBackGPGS(success);
                 });
             }
         }
