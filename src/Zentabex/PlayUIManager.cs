@@ -567,7 +567,7 @@ namespace Zentabex
                 infoImage.sprite = SpriteManager.Instance.GetSprite(itemData.itemImage);
 
                 string message = string.Empty;
-                if (itemData.itemDesc != null && !itemData.itemDesc.Equals(string.Empty))
+                if (itemData.itemType != ItemType.material && itemData.itemDesc != null && !itemData.itemDesc.Equals(string.Empty))
                 {
                     message += itemData.itemDesc + "\n";
                 }
@@ -644,7 +644,7 @@ namespace Zentabex
                     slotLockButton.gameObject.SetActive(false);
                 }
 
-                // For materials, itemDesc has already been added above, so it appears twice.
+                // A material's description is added here, after the shared lines, and not above.
                 if (itemData.itemType == ItemType.material)
                 {
                     MaterialModel mm = (MaterialModel)itemData;
