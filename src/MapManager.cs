@@ -86,8 +86,8 @@ public class MapManager : MonoBehaviour
                 // A tile is walkable when terrain is below 9 and its object is passable. Flyable
                 // uses the same object rule with a terrain limit of 17. The same rule appears in
                 // Map.UpdateGridValues, and the two must be kept in agreement.
-                bool walkable = pm.mm.map.terrain[x, y] < 9 && (pm.mm.map.objects[x,y] == (int)MapObjectType.none || pm.mm.map.objects[x,y] == (int)MapObjectType.standable || pm.mm.map.objects[x,y] == (int)MapObjectType.item || pm.mm.map.objects[x,y] == (int)MapObjectType.craft || pm.mm.map.objects[x,y] == (int)MapObjectType.villager);
-                bool flyable = pm.mm.map.terrain[x, y] < 17 && (pm.mm.map.objects[x,y] == (int)MapObjectType.none || pm.mm.map.objects[x,y] == (int)MapObjectType.standable || pm.mm.map.objects[x,y] == (int)MapObjectType.item || pm.mm.map.objects[x,y] == (int)MapObjectType.craft || pm.mm.map.objects[x,y] == (int)MapObjectType.villager);
+                bool walkable = pm.mm.map.terrain[x, y] < (int)MapTerrainType.block && (pm.mm.map.objects[x,y] == (int)MapObjectType.none || pm.mm.map.objects[x,y] == (int)MapObjectType.standable || pm.mm.map.objects[x,y] == (int)MapObjectType.item || pm.mm.map.objects[x,y] == (int)MapObjectType.craft || pm.mm.map.objects[x,y] == (int)MapObjectType.villager);
+                bool flyable = pm.mm.map.terrain[x, y] < (int)MapTerrainType.floating && (pm.mm.map.objects[x,y] == (int)MapObjectType.none || pm.mm.map.objects[x,y] == (int)MapObjectType.standable || pm.mm.map.objects[x,y] == (int)MapObjectType.item || pm.mm.map.objects[x,y] == (int)MapObjectType.craft || pm.mm.map.objects[x,y] == (int)MapObjectType.villager);
                 grid[x,y] = new Node(walkable, flyable, worldPoint, x, y);
             }
         }
@@ -204,7 +204,7 @@ public class MapManager : MonoBehaviour
                 int x = prng.Next(0, stageData.mapWidth);
                 int y = j * Map.sectorHeight + prng.Next(0, Map.sectorHeight);
 
-                if (map.terrain[x, y] < 9 && map.objects[x, y] == (int)MapObjectType.none){
+                if (map.terrain[x, y] < (int)MapTerrainType.block && map.objects[x, y] == (int)MapObjectType.none){
 
 
                     map.SetObjectData(new MapNode(x, y), MapObjectType.item);
@@ -247,7 +247,7 @@ public class MapManager : MonoBehaviour
                 int x = prng.Next(0, stageData.mapWidth);
                 int y = j * Map.sectorHeight + prng.Next(0, Map.sectorHeight);
 
-                if (map.terrain[x, y] < 9 && map.objects[x, y] == (int)MapObjectType.none)
+                if (map.terrain[x, y] < (int)MapTerrainType.block && map.objects[x, y] == (int)MapObjectType.none)
                 {
                     map.SetObjectData(new MapNode(x, y), MapObjectType.item);
                     ObjectProperty value = new ObjectProperty();
@@ -283,7 +283,7 @@ public class MapManager : MonoBehaviour
                 int x = prng.Next(0, stageData.mapWidth);
                 int y = j * Map.sectorHeight + prng.Next(0, Map.sectorHeight);
 
-                if (map.terrain[x, y] < 9 && map.objects[x, y] == (int)MapObjectType.none)
+                if (map.terrain[x, y] < (int)MapTerrainType.block && map.objects[x, y] == (int)MapObjectType.none)
                 {
                     map.SetObjectData(new MapNode(x, y), MapObjectType.nonstandable);
                     ObjectProperty value = new ObjectProperty();
@@ -339,7 +339,7 @@ public class MapManager : MonoBehaviour
                 int x = prng.Next(0, stageData.mapWidth);
                 int y = j * Map.sectorHeight + prng.Next(0, Map.sectorHeight);
 
-                if (map.terrain[x, y] < 9 && map.objects[x, y] == (int)MapObjectType.none)
+                if (map.terrain[x, y] < (int)MapTerrainType.block && map.objects[x, y] == (int)MapObjectType.none)
                 {
 
                     map.SetObjectData(new MapNode(x, y), MapObjectType.enemy);
@@ -370,7 +370,7 @@ public class MapManager : MonoBehaviour
         {
             for (int x = 0; x < width; x++)
             {
-                if (map.terrain[x, y] < 9 && map.objects[x, y] == (int)MapObjectType.none)
+                if (map.terrain[x, y] < (int)MapTerrainType.block && map.objects[x, y] == (int)MapObjectType.none)
                 {
                     count++;
                 }
@@ -424,19 +424,19 @@ public class MapManager : MonoBehaviour
                         continue;
                 }
             }
-            if (map.terrain[x, y] < 9)
+            if (map.terrain[x, y] < (int)MapTerrainType.block)
             {
                 if (map.objects[x, y] == (int)MapObjectType.none)
                 {
                     // The tile and its four orthogonal neighbours must all be free ground, leaving
                     // the shrine reachable from every side.
-                    if (map.terrain[x, y - 1] < 9 && map.objects[x, y - 1] == (int)MapObjectType.none)
+                    if (map.terrain[x, y - 1] < (int)MapTerrainType.block && map.objects[x, y - 1] == (int)MapObjectType.none)
                     {
-                        if (map.terrain[x + 1, y] < 9 && map.objects[x + 1, y] == (int)MapObjectType.none)
+                        if (map.terrain[x + 1, y] < (int)MapTerrainType.block && map.objects[x + 1, y] == (int)MapObjectType.none)
                         {
-                            if (map.terrain[x, y + 1] < 9 && map.objects[x, y + 1] == (int)MapObjectType.none)
+                            if (map.terrain[x, y + 1] < (int)MapTerrainType.block && map.objects[x, y + 1] == (int)MapObjectType.none)
                             {
-                                if (map.terrain[x - 1, y] < 9 && map.objects[x - 1, y] == (int)MapObjectType.none)
+                                if (map.terrain[x - 1, y] < (int)MapTerrainType.block && map.objects[x - 1, y] == (int)MapObjectType.none)
                                 {
                                     map.SetObjectData(new MapNode(x, y), MapObjectType.nonstandable);
                                     ObjectProperty value = new ObjectProperty();
@@ -1043,8 +1043,8 @@ public class Map
         int x = mapNode.x;
         int y = mapNode.y;
 
-        bool walkable = terrain[x,y] < 9 && (objects[x,y] == (int)MapObjectType.none || objects[x,y] == (int)MapObjectType.standable || objects[x,y] == (int)MapObjectType.item || objects[x,y] == (int)MapObjectType.craft || objects[x,y] == (int)MapObjectType.villager);
-        bool flyable = terrain[x, y] < 17 && (objects[x,y] == (int)MapObjectType.none || objects[x,y] == (int)MapObjectType.standable || objects[x,y] == (int)MapObjectType.item || objects[x,y] == (int)MapObjectType.craft || objects[x,y] == (int)MapObjectType.villager);
+        bool walkable = terrain[x,y] < (int)MapTerrainType.block && (objects[x,y] == (int)MapObjectType.none || objects[x,y] == (int)MapObjectType.standable || objects[x,y] == (int)MapObjectType.item || objects[x,y] == (int)MapObjectType.craft || objects[x,y] == (int)MapObjectType.villager);
+        bool flyable = terrain[x, y] < (int)MapTerrainType.floating && (objects[x,y] == (int)MapObjectType.none || objects[x,y] == (int)MapObjectType.standable || objects[x,y] == (int)MapObjectType.item || objects[x,y] == (int)MapObjectType.craft || objects[x,y] == (int)MapObjectType.villager);
         // The grid must already be built, and mapNode must lie within it.
         grid[x,y].walkable = walkable;
         grid[x,y].flyable = flyable;

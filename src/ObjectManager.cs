@@ -65,7 +65,7 @@ public class ObjectManager : MonoBehaviour
         }
 
         // Same rule as enemy spawning: terrain above 8 is blocked.
-        bool isSpawnable = (pm.mm.map.terrain[grid.x, grid.y] < 9);
+        bool isSpawnable = (pm.mm.map.terrain[grid.x, grid.y] < (int)MapTerrainType.block);
 
         if (isSpawnable)
         {

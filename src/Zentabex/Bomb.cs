@@ -109,12 +109,12 @@ namespace Zentabex
             {
                 // Terrain below 9 gets the burnt-ground effect, 9 to 16 the plain one; higher
                 // codes never reach here.
-                if (map.terrain[attackGrid[index].x, attackGrid[index].y] < 9)
+                if (map.terrain[attackGrid[index].x, attackGrid[index].y] < (int)MapTerrainType.block)
                 {
                     Vector3 particlePos = pm.mm.GetPositionFromMapNode(attackGrid[index]);
                     Instantiate(bombEffectWithGroundBurnt, particlePos, Quaternion.identity);
                 }
-                else if (map.terrain[attackGrid[index].x, attackGrid[index].y] < 17)
+                else if (map.terrain[attackGrid[index].x, attackGrid[index].y] < (int)MapTerrainType.floating)
                 {
                     Vector3 particlePos = pm.mm.GetPositionFromMapNode(attackGrid[index]);
                     Instantiate(bombEffectWithoutGroundBurnt, particlePos, Quaternion.identity);

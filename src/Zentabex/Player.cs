@@ -568,7 +568,7 @@ namespace Zentabex
                 RotateBody(direction, rotationDuration, true, false);
             }else{
                 // 4. 이동 가능
-                if(pm.mm.map.terrain[nextMapNodeIndexX, nextMapNodeIndexY] < 9){
+                if(pm.mm.map.terrain[nextMapNodeIndexX, nextMapNodeIndexY] < (int)MapTerrainType.block){
                     // Only these object codes may be entered. Items are not listed here, and they
                     // are collected after arrival by CheckItemGet.
                     if(pm.mm.map.objects[nextMapNodeIndexX, nextMapNodeIndexY] == (int)MapObjectType.empty 
@@ -603,7 +603,7 @@ namespace Zentabex
                     RotateBody(direction, rotationDuration, true, false);
                 }
                 // 4-2. 이동 불가능 (장애물)
-                else if(pm.mm.map.terrain[nextMapNodeIndexX, nextMapNodeIndexY] < 9 
+                else if(pm.mm.map.terrain[nextMapNodeIndexX, nextMapNodeIndexY] < (int)MapTerrainType.block 
                         && pm.mm.map.objects[nextMapNodeIndexX, nextMapNodeIndexY] == (int)MapObjectType.obstacle
                     ){
                     MovePlayer(
@@ -1411,7 +1411,7 @@ namespace Zentabex
             ) return this.mapNode;
             
             // 이동 가능
-            if(pm.mm.map.terrain[interactiveMapNode.x, interactiveMapNode.y] < 9){
+            if(pm.mm.map.terrain[interactiveMapNode.x, interactiveMapNode.y] < (int)MapTerrainType.block){
                 if(pm.mm.map.objects[interactiveMapNode.x, interactiveMapNode.y] == (int)MapObjectType.empty 
                     || pm.mm.map.objects[interactiveMapNode.x, interactiveMapNode.y] == (int)MapObjectType.support 
                     || pm.mm.map.objects[interactiveMapNode.x, interactiveMapNode.y] == (int)MapObjectType.stage_event 

@@ -105,7 +105,7 @@ namespace Zentabex
         {
             Debug.Log("PM.SpawnPlayer(" + characterData.characterId + ")");
 
-            var isValidMapTerrain = pm.mm.map.terrain[grid.x, grid.y] < 9;
+            var isValidMapTerrain = pm.mm.map.terrain[grid.x, grid.y] < (int)MapTerrainType.block;
             // Spawning only happens on terrain codes below 9 and on tiles whose object code is 24,
             // 28 or 25. Any other tile skips placement, but slots are still initialised below.
             var isValidMapObject = (pm.mm.map.objects[grid.x, grid.y] == 24 || pm.mm.map.objects[grid.x, grid.y] == 28 || pm.mm.map.objects[grid.x, grid.y] == 25); // null || altar_1 || portal_1
