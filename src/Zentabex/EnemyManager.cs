@@ -178,9 +178,9 @@ namespace Zentabex
                 // Difficulty 2 doubles and 3 quadruples health and attack. Bosses then get 4 more
                 // health on top, e.g. base 5 at difficulty 3 becomes 24. Any other difficulty
                 // value skips scaling and boss marking entirely.
-                switch ((int)gameDifficulty)
+                switch (gameDifficulty)
                 {
-                    case 1:
+                    case GameDifficulty.normal:
                         if(op.generalParam1 != null)
                         {
                             if(op.generalParam1.Equals("boss"))
@@ -192,7 +192,7 @@ namespace Zentabex
                             }
                         }
                         break;
-                    case 2:
+                    case GameDifficulty.nightmare:
                         enemy.startingHealth *= 2;
                         enemy.health = enemy.startingHealth;
                         // This multiplies the attack on enemy.data in place, so the change lasts
@@ -209,7 +209,7 @@ namespace Zentabex
                             }
                         }
                         break;
-                    case 3:
+                    case GameDifficulty.hell:
                         enemy.startingHealth *= 4;
                         enemy.health = enemy.startingHealth;
                         enemy.data.attack *= 4;

@@ -18,17 +18,17 @@ namespace Zentabex
         /// </summary>
         public void SetImageActive(int value)
         {
-            if (value == 2)
+            if (value == HeartStatus.Full)
             {
                 heartImage.enabled = true;
                 heartImage.sprite = fullHeart;
             }
-            else if (value == 1)
+            else if (value == HeartStatus.Half)
             {
                 heartImage.enabled = true;
                 heartImage.sprite = halfHeart;
             }
-            else if (value == 0)
+            else if (value == HeartStatus.Blank)
             {
                 heartImage.enabled = false;
             }

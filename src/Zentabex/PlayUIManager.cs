@@ -413,16 +413,16 @@ namespace Zentabex
             {
                 if (i < wholeHeart)
                 {
-                    hearts[i].SetImageActive(2);
+                    hearts[i].SetImageActive(HeartStatus.Full);
                 }
                 else if (!isRemainFinish && remain == 1)
                 {
-                    hearts[i].SetImageActive(1);
+                    hearts[i].SetImageActive(HeartStatus.Half);
                     isRemainFinish = true;
                 }
                 else
                 {
-                    hearts[i].SetImageActive(0);
+                    hearts[i].SetImageActive(HeartStatus.Blank);
                 }
             }
         }

@@ -108,7 +108,7 @@ namespace Zentabex
             var isValidMapTerrain = pm.mm.map.terrain[grid.x, grid.y] < (int)MapTerrainType.block;
             // Spawning only happens on terrain codes below 9 and on tiles whose object code is 24,
             // 28 or 25. Any other tile skips placement, but slots are still initialised below.
-            var isValidMapObject = (pm.mm.map.objects[grid.x, grid.y] == 24 || pm.mm.map.objects[grid.x, grid.y] == 28 || pm.mm.map.objects[grid.x, grid.y] == 25); // null || altar_1 || portal_1
+            var isValidMapObject = (pm.mm.map.objects[grid.x, grid.y] == (int)MapObjectType.none || pm.mm.map.objects[grid.x, grid.y] == 28 || pm.mm.map.objects[grid.x, grid.y] == 25); // null || altar_1 || portal_1
 
             if (isValidMapTerrain && isValidMapObject)
             {   

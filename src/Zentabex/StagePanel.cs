@@ -40,9 +40,9 @@ namespace Zentabex
 
             // set default difficulty
             int currentDifficulty = (int)GameManager.Instance.GetGameDifficulty();
-            if (currentDifficulty == 1) ProcessGameDifficultyButton(GameDifficulty.normal);
-            else if (currentDifficulty == 2) ProcessGameDifficultyButton(GameDifficulty.nightmare);
-            else if (currentDifficulty == 3) ProcessGameDifficultyButton(GameDifficulty.hell);
+            if (currentDifficulty == (int)GameDifficulty.normal) ProcessGameDifficultyButton(GameDifficulty.normal);
+            else if (currentDifficulty == (int)GameDifficulty.nightmare) ProcessGameDifficultyButton(GameDifficulty.nightmare);
+            else if (currentDifficulty == (int)GameDifficulty.hell) ProcessGameDifficultyButton(GameDifficulty.hell);
 
             normalButton.onClick.AddListener(() => {
                 ProcessGameDifficultyButton(GameDifficulty.normal);
