@@ -59,8 +59,8 @@ namespace SYNONEX
                 // Maps pixel position to a cell in a 10-column grid of 12-unit tiles, shifted up
                 // one row. For example, x 24 and y 36 give column 2, row 2, index 22. A y below 12
                 // gives row -1 and a negative index.
-                int x_index = (int)(x / 12);
-                int y_index = (int)(y / 12) - 1 ; // offset controll
+                int x_index = x / 12;
+                int y_index = y / 12 - 1 ; // offset controll
 
 
                 return y_index * 10 + x_index;

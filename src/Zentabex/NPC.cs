@@ -172,7 +172,7 @@ namespace Zentabex
                     // one equipment has durability
                     if (pm.prm.equipmentSlots[i].durability < pm.prm.equipmentSlots[i].itemData.stats.durability)
                     {                       
-                        durabilityGap += 10 - (10 * ((float)pm.prm.equipmentSlots[i].durability / (float)pm.prm.equipmentSlots[i].itemData.stats.durability));
+                        durabilityGap += 10 - (10 * ((float)pm.prm.equipmentSlots[i].durability / pm.prm.equipmentSlots[i].itemData.stats.durability));
                         isRepairable = true;
                     }
                 }

@@ -463,7 +463,7 @@ namespace Zentabex
             // playerExp 23 shows "3/10".
             expText.text = (playerExp % 10).ToString() + "/10";
             expSlider.maxValue = 10f;
-            expSlider.value = (float)(playerExp % 10);
+            expSlider.value = playerExp % 10;
         }
 
         public void UpdateCoinUI(int coinCount)

@@ -1348,7 +1348,7 @@ namespace Zentabex
             // Block chance grows linearly with total defense, so 40 defense means a 50% block.
             // Defense 8 gives 8/40*50 = 10, a 10% block chance. Defense 80 or more gives a roll of
             // 100 or more, so every hit is blocked.
-            float prob = (float)defense / 40f * 50f;
+            float prob = defense / 40f * 50f;
             int roll = (int)prob;
             // Random.Range on ints excludes the upper bound, so the draw is 0..99 and a roll of 0
             // never blocks.

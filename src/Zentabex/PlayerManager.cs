@@ -115,7 +115,7 @@ namespace Zentabex
                 Vector3 position                    = pm.mm.GetPositionFromMapNode(grid);
                 GameObject player_Prefab            = RepositoryManager.Instance.fieldCharacterDictionary[characterData.characterId];
 
-                GameObject player_Object            = (GameObject)Instantiate(player_Prefab, position, Quaternion.identity);
+                GameObject player_Object            = Instantiate(player_Prefab, position, Quaternion.identity);
                 this.player                         = player_Object.GetComponent<Player>();
                 this.player.Init(grid, Direction.Up, characterData);
 
@@ -174,7 +174,7 @@ namespace Zentabex
                 {
                     var _position = player.hand[i].position;
                     var _rotation = player.hand[i].rotation;
-                    GameObject item = (GameObject)Instantiate(equipment, _position, _rotation);
+                    GameObject item = Instantiate(equipment, _position, _rotation);
 
                     item.transform.SetParent(player.hand[i]);
                 }   
@@ -220,7 +220,7 @@ namespace Zentabex
                     var _position = player.bodies[i].position;
                     var _rotation = player.bodies[i].rotation;
 
-                    GameObject item = (GameObject)Instantiate(equipment, _position, _rotation);
+                    GameObject item = Instantiate(equipment, _position, _rotation);
                     item.transform.SetParent(player.bodies[i]);
                     // The local scale is reset after parenting, because parenting keeps world
                     // scale and the anchor's own scale would otherwise distort the model.
@@ -248,7 +248,7 @@ namespace Zentabex
                     var _position = player.lefthand[i].position;
                     var _rotation = player.lefthand[i].rotation;
 
-                    GameObject item = (GameObject)Instantiate(equipment, _position, _rotation);
+                    GameObject item = Instantiate(equipment, _position, _rotation);
                     item.transform.SetParent(player.lefthand[i]);
                     item.transform.localScale = Vector3.one;
                 }   
@@ -274,7 +274,7 @@ namespace Zentabex
                     var _position = player.heads[i].position;
                     var _rotation = player.heads[i].rotation;
 
-                    GameObject item = (GameObject)Instantiate(equipment, _position, _rotation);
+                    GameObject item = Instantiate(equipment, _position, _rotation);
                     item.transform.SetParent(player.heads[i]);
                     item.transform.localScale = Vector3.one;
                 }   
@@ -294,7 +294,7 @@ namespace Zentabex
                     var _position = player.heads[i].position;
                     var _rotation = player.heads[i].rotation;
 
-                    Transform item = (Transform)Instantiate(equipment, _position, _rotation);
+                    Transform item = Instantiate(equipment, _position, _rotation);
                     item.SetParent(player.heads[i]);
                     item.localScale = Vector3.one;
                 }   
@@ -957,7 +957,7 @@ namespace Zentabex
                 // Range y grows away from the player, while world Z runs the opposite way, so it
                 // is negated. For example, range (0,1) lands one unit toward -Z.
                 Vector3                     position  = attackGridWrapper.position + new Vector3(range[i].x, 0f, -range[i].y);
-                GameObject                  grid      = (GameObject)Instantiate(attackGridPrefab, position, Quaternion.identity);
+                GameObject                  grid      = Instantiate(attackGridPrefab, position, Quaternion.identity);
                 grid.transform.SetParent(attackGridWrapper);
             }
 

@@ -104,8 +104,8 @@ namespace Zentabex
             {
                 // activate durabilitySlider set value =
                 durabilitySlider.gameObject.SetActive(true);
-                durabilitySlider.maxValue = (float)pm.prm.equipmentSlots[slotIndex].itemData.stats.durability;
-                durabilitySlider.value = (float)durability;
+                durabilitySlider.maxValue = pm.prm.equipmentSlots[slotIndex].itemData.stats.durability;
+                durabilitySlider.value = durability;
 
                 // activate levelPanel
 
@@ -129,8 +129,8 @@ namespace Zentabex
         public void UpdateDurabilitySlider()
         {
             // Also reads equipmentSlots, so this is only valid for equipment slots.
-            durabilitySlider.maxValue = (float)pm.prm.equipmentSlots[slotIndex].itemData.stats.durability;
-            durabilitySlider.value = (float)pm.prm.equipmentSlots[slotIndex].durability;
+            durabilitySlider.maxValue = pm.prm.equipmentSlots[slotIndex].itemData.stats.durability;
+            durabilitySlider.value = pm.prm.equipmentSlots[slotIndex].durability;
         }
 
         public void UpdateQuantityText(Slot slot)
