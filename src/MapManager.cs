@@ -177,8 +177,6 @@ public class MapManager : MonoBehaviour
 
     void AddGoldItemToObjectsData(StageModel stageData, string seed)
     {
-        int hash = seed.ToString().GetHashCode();
-
         // The map holds mapHeight plus one extra sector on each end. With mapHeight 30 and sector
         // height 10, that gives (30+20)/10 = 5 sectors. A mapHeight that isn't a multiple of the
         // sector height drops the leftover rows.
@@ -220,8 +218,6 @@ public class MapManager : MonoBehaviour
 
      void AddItemToObjectsData(StageModel stageData, string seed, string objectId, int minNumber, int maxNumber)
     {
-        int hash = seed.ToString().GetHashCode();
-
         int sectorCount = (stageData.mapHeight + Map.sectorHeight * 2) / Map.sectorHeight;
         for (int j = 0; j < sectorCount; j++)
         {
@@ -261,8 +257,6 @@ public class MapManager : MonoBehaviour
 
     void AddBoxToObjectData(StageModel stageData, string seed)
     {
-        int hash = seed.ToString().GetHashCode();
-
         int sectorCount = (stageData.mapHeight + Map.sectorHeight * 2) / Map.sectorHeight;
         for (int j = 0; j < sectorCount; j++)
         {
@@ -311,8 +305,6 @@ public class MapManager : MonoBehaviour
         op.objectType = MapObjectType.enemy;
         op.generalParam1 = "boss";
         map.SetObjectPropertyToObjectPropertyDic(new MapNode(bossX, bossY), op);
-
-        int hash = seed.ToString().GetHashCode();
 
         int sectorCount = (stageData.mapHeight + Map.sectorHeight * 2) / Map.sectorHeight;
         for (int j = 0; j < sectorCount; j++)
@@ -382,9 +374,6 @@ public class MapManager : MonoBehaviour
      void AddShrineToObjectsData(StageModel stageData, string seed)
     {
 
-        int hash = seed.ToString().GetHashCode();
-
-        int sectorCount = (stageData.mapHeight + Map.sectorHeight * 2) / Map.sectorHeight;
         int triesCount = 0;
         int targetShrineCount = 3;
         int successShrineCount = 0;
@@ -524,10 +513,9 @@ public class MapManager : MonoBehaviour
 
         List<int> sectorList = new List<int>();
 
-        // Only the last assignment counts. A shift of 2 keeps up to five sectors live: the
-        // player's sector plus two on each side, clipped to the range 0..sectorCount-1.
-        int shift = 3;
-        shift = 2;
+        // A shift of 2 keeps up to five sectors live: the player's sector plus two on each side,
+        // clipped to the range 0..sectorCount-1.
+        int shift = 2;
 
         for (int i = renderedSectorIndex-shift; i < renderedSectorIndex+shift+1; i++)
         {
@@ -571,7 +559,6 @@ public class MapManager : MonoBehaviour
 
     void RenderTerrains(int[] sectorNumbers)
     {
-        int padding = Map.padding;
         for (int i=0; i<sectorNumbers.Length; i++)
         {
             int sectorNumber = sectorNumbers[i];
@@ -883,7 +870,6 @@ public class MapManager : MonoBehaviour
             if (map != null && map.objects != null)
             {
                 Vector3 tl = map.topLeft;
-                int padding = Map.padding;
 
                 for (int y = 0; y < map.height; y++)
                 {

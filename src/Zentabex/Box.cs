@@ -112,7 +112,7 @@ namespace Zentabex
                 }
 
                 // Spawned 0.5 above the box's pivot.
-                ParticleSystem deathEffectInstance = Instantiate(deathEffect, transform.position + new Vector3(0, 0.5f, 0), rotation);
+                Instantiate(deathEffect, transform.position + new Vector3(0, 0.5f, 0), rotation);
             }
         }
 

@@ -51,14 +51,10 @@ namespace Zentabex
             // that level must not be empty.
             difficulty = Mathf.Clamp(difficulty, 1, 10);
 
-            List<string> itemIdList = new List<string>();
-            itemIdList = RepositoryManager.Instance.itemValueDictionary[itemType][difficulty];
-
-            int minDifficulty = 0;
-            int maxDifficulty = itemIdList.Count;
+            List<string> itemIdList = RepositoryManager.Instance.itemValueDictionary[itemType][difficulty];
 
             // Integer Random.Range excludes the max, so each index 0..Count-1 is equally likely.
-            int index = Random.Range(minDifficulty, maxDifficulty);
+            int index = Random.Range(0, itemIdList.Count);
 
             return itemIdList[index];
         }

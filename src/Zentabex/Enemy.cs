@@ -476,9 +476,7 @@ namespace Zentabex
             SoundManager.Instance.Play("bow_release");
 
             MapNode grid = GetInteractionGrid(direction, pm.mm.map);
-            Projectile projectile = null;
-
-            projectile = Instantiate(bowProjectile);
+            Projectile projectile = Instantiate(bowProjectile);
 
             if (projectile != null)
             {

@@ -783,11 +783,9 @@ namespace Zentabex
         public void ToggleSlotLock(SlotType slotType, int slotIndex)
         {
             List<Slot>          targetSlots     = null;
-            List<SlotScript>    targetSlotScripts = null;
             if (slotType == SlotType.EquipmentSlot)
             {
                 targetSlots                     = equipmentSlots;
-                targetSlotScripts               = pm.pum.equipSlots;
             }
             else 
             {
@@ -937,10 +935,6 @@ namespace Zentabex
             // calculate grid position which direction is Up
             this.SetAttackGridPosition(player.mapNode, Direction.Up);
 
-            // backup player position and rotation
-            MapNode playerMapNode             = player.mapNode;
-            Direction playerDirection         = player.direction;
-
             // destroy preview grid
             int gridCount                   = attackGridWrapper.childCount;
             // Children are destroyed from last to first, so the index stays valid while children
@@ -1083,7 +1077,6 @@ namespace Zentabex
             { // 착용한 셋에서 요구하는 재료 체크
                 MaterialSet combinationMaterial = requireMaterial[i];
 
-                bool    itemSearchFailed        = true;
                 for (int j = 0; j < materialSlots.Count; j++)
                 { // 재료 슬롯 반복
                     if (materialSlots[j].itemType == ItemType.none)
@@ -1091,8 +1084,6 @@ namespace Zentabex
 
                     if (materialSlots[j].itemId == combinationMaterial.materialId && materialSlots[j].quantity >= combinationMaterial.quantity)
                     { // 일치하며 필요갯수 이상을 소유중으로 판단
-                        itemSearchFailed            = false; // 검색 성공
-
                         // Callers should check HasEnoughMaterial first. A requirement that cannot
                         // be met is silently skipped and the others are still consumed.
                         materialSlots[j].quantity   -= combinationMaterial.quantity;

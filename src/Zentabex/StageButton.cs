@@ -30,7 +30,6 @@ namespace Zentabex
             button.image.color = buttonColor;
 
             // 상태 체크 후 보더 소팅
-            int difficulty = (int) GameManager.Instance.GetGameDifficulty();
             if (PlayerPrefs.GetInt(stagePanel.startStagePref + ((int)gameDifficulty).ToString(), 1) == stageNumber)
             {
                 borderImage.enabled = true;

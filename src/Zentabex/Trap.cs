@@ -98,10 +98,7 @@ namespace Zentabex
 
             foreach (MapNode tempGrid in range)
             {
-                int x = 0;
-                int y = 0;
-
-                MapNode grid = new MapNode(x, y);
+                MapNode grid = new MapNode(0, 0);
                 
                 if (_direction == Direction.Up)
                 {
