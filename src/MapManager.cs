@@ -392,9 +392,9 @@ public class MapManager : MonoBehaviour
 
             if (placedPointList.Count > 0)
             {
-                // Despite its name, this flag ends up false when a candidate lies within Manhattan
-                // distance 10 of an already placed shrine, and that rejects the candidate.
-                bool isTooCloseToOtherShrine = true;
+                // The flag ends up false when a candidate lies within Manhattan distance 10 of an
+                // already placed shrine, and that rejects the candidate.
+                bool isFarFromOtherShrines = true;
 
                 for (int i = 0; i < placedPointList.Count; i++)
                 {
@@ -403,12 +403,12 @@ public class MapManager : MonoBehaviour
 
                     if (manhattanDistance < 10)
                     {
-                        isTooCloseToOtherShrine = false;
+                        isFarFromOtherShrines = false;
                         break;
                     }
                 }
 
-                if (isTooCloseToOtherShrine == false)
+                if (isFarFromOtherShrines == false)
                 {
                         continue;
                 }

@@ -72,16 +72,16 @@ namespace Zentabex
                         }
                     }
 
-                    Vector3 posNoZ = Vector3.Lerp(transform.position, targetPosition, smoothing * Time.fixedDeltaTime);
+                    Vector3 smoothedPosition = Vector3.Lerp(transform.position, targetPosition, smoothing * Time.fixedDeltaTime);
 
                     if (clamp)
                     {
                         // y is forced to 0. The bounds are Vector2 whose .y holds the z limit.
-                        transform.position = new Vector3(Mathf.Clamp(posNoZ.x, minBoundary.x, maxBoundary.x), 0, Mathf.Clamp(posNoZ.z, minBoundary.y, maxBoundary.y));
+                        transform.position = new Vector3(Mathf.Clamp(smoothedPosition.x, minBoundary.x, maxBoundary.x), 0, Mathf.Clamp(smoothedPosition.z, minBoundary.y, maxBoundary.y));
                     }
                     else
                     {
-                        transform.position = new Vector3(posNoZ.x, 0, posNoZ.z);
+                        transform.position = new Vector3(smoothedPosition.x, 0, smoothedPosition.z);
                     }
                 }
             }
