@@ -446,7 +446,6 @@ namespace Zentabex
 
         public void RemoveHeartFromContainer(int count)
         {
-            int lastIndex = hearts.Count;
             for (int i = 0; i < count; i++)
             {
                 // Removes from the end so the names given by AddHeartToContainer stay in sequence
